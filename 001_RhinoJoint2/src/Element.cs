@@ -4,7 +4,6 @@ using System.Linq;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Collections;
 
 using NGonsCore;
 using Rhino.Geometry.Intersect;

@@ -1,7 +1,5 @@
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using System;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.Collections;
 using NGonsCore;
 using System.Collections.Generic;
 using Rhino;
-using Rhino.FileIO;
 using System.Linq;
 namespace RhinoJoint2
 {

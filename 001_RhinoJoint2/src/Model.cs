@@ -4,13 +4,10 @@ using System.Linq;
 using NGonsCore;
 
 using Rhino;
-using Rhino.Collections;
-using Rhino.Commands;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Rhino.DocObjects;
-using Rhino.Input.Custom;
 
 using ClipType = NGonsCore.Clipper642.ClipType;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NGonsCore;
-using Rhino.Collections;
 using Rhino.Geometry;
 
 namespace RhinoJoint2

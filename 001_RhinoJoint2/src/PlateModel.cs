@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using NGonsCore;
-using Rhino.Collections;
 using Rhino.Geometry.Intersect;
 using Rhino;
 

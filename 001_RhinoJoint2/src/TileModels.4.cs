@@ -1,5 +1,4 @@
 using Rhino.Geometry;
-using Rhino.Render;
 using System;
 using System.Collections.Generic;
 using System.Linq;

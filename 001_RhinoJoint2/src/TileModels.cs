@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NGonsCore;
 using Rhino.Geometry;
 using Rhino;
-using Rhino.Collections;
 
 namespace RhinoJoint2
 {

@@ -1,10 +1,9 @@
-using Rhino.Collections;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using Rhino.UI.Gumball;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RhinoJoint2;
 
 namespace RhinoJointPlates
 {

@@ -8,6 +8,8 @@ using NGonsCore.Clipper642;
 using NGonsCore.Geometry;
 using Rhino;
 using Rhino.Geometry;
+using RhinoJoint2;
+using Plate = RhinoJoint2.Element;
 
 namespace RhinoJointPlates
 {
@@ -189,7 +191,7 @@ namespace RhinoJointPlates
                         // The intersection is computed in the min plate's outline plane; an empty
                         // result means the outlines only share a plane, not an area.
                         List<Polyline> booleanJointOutlines = Polyline3D.Boolean(
-                            ClipType.ctIntersection,
+                            ClipType.Intersection,
                             sortedPlates.Values[minPlateIndex].outlines[j].plines,
                             sortedPlates.Values[maxPlateIndex].outlines[i].plines,
                             sortedPlates.Values[minPlateIndex].outlines[j].plane, 0.001, true, 0.01);
@@ -270,7 +272,7 @@ namespace RhinoJointPlates
         /// <summary>
         /// A second plate with the same key throws, since SortedList rejects duplicate keys.
         /// </summary>
-        public void Add(Plate item) => sortedPlates.Add(item.GetKey(), item);
+        public void Add(Plate item) => sortedPlates.Add(item.key, item);
 
         public IEnumerator<KeyValuePair<string, Plate>> GetEnumerator() => sortedPlates.GetEnumerator();
 

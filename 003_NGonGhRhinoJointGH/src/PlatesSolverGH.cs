@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Accord.MachineLearning;
 using Grasshopper;
-using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using RhinoJoint2;
@@ -13,8 +11,6 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
-using Rhino.Commands;
-using Grasshopper.GUI.Canvas;
 
 namespace NGonGh.RhinoJointGH
 {

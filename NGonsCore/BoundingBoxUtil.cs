@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using Rhino.Geometry;
+
+namespace NGonsCore
+{
+    public static class BoundingBoxUtil
+    {
+        public static BoundingBox BoundingBox(IEnumerable<Curve> curves, double inflate = 0)
+        {
+            var b = Rhino.Geometry.BoundingBox.Unset;
+            foreach (Curve c in curves) b.Union(c.GetBoundingBox(true));
+            b.Inflate(inflate);
+            return b;
+        }
+
+        // Box of the points in the plane's frame, grown by inflate on every side.
+        public static Box GetBoundingBoxAligned(IEnumerable<Point3d> points, Plane plane, double inflate = 0)
+        {
+            double[] lo = { double.MaxValue, double.MaxValue, double.MaxValue }, hi = { double.MinValue, double.MinValue, double.MinValue };
+            Vector3d[] axes = { plane.XAxis, plane.YAxis, plane.ZAxis };
+            foreach (Point3d p in points)
+                for (int k = 0; k < 3; k++)
+                {
+                    double d = (p - plane.Origin) * axes[k];
+                    lo[k] = Math.Min(lo[k], d);
+                    hi[k] = Math.Max(hi[k], d);
+                }
+            return new Box(plane, new Interval(lo[0] - inflate, hi[0] + inflate), new Interval(lo[1] - inflate, hi[1] + inflate), new Interval(lo[2] - inflate, hi[2] + inflate));
+        }
+
+        // Separating-axis test of two oriented boxes; boxes closer than tolerance count as colliding.
+        public static bool BoxBoxCollision(Box a, Box b, double tolerance)
+        {
+            Vector3d[] ua = { a.Plane.XAxis, a.Plane.YAxis, a.Plane.ZAxis }, ub = { b.Plane.XAxis, b.Plane.YAxis, b.Plane.ZAxis };
+            double[] ea = { Math.Abs(a.X.Length), Math.Abs(a.Y.Length), Math.Abs(a.Z.Length) }, eb = { Math.Abs(b.X.Length), Math.Abs(b.Y.Length), Math.Abs(b.Z.Length) };
+            Vector3d d = b.Center - a.Center;
+            var axes = new List<Vector3d>(ua);
+            axes.AddRange(ub);
+            foreach (Vector3d u in ua)
+                foreach (Vector3d v in ub)
+                    axes.Add(Vector3d.CrossProduct(u, v));
+            foreach (Vector3d axis in axes)
+            {
+                Vector3d l = axis;
+                if (!l.Unitize()) continue;
+                double ra = 0, rb = 0;
+                for (int k = 0; k < 3; k++)
+                {
+                    ra += 0.5 * Math.Abs(ea[k] * (ua[k] * l));
+                    rb += 0.5 * Math.Abs(eb[k] * (ub[k] * l));
+                }
+                if (Math.Abs(d * l) > ra + rb + tolerance) return false;
+            }
+            return true;
+        }
+    }
+}

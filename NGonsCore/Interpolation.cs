@@ -1,0 +1,7 @@
+namespace NGonsCore
+{
+    public enum Interpolation
+    {
+        Linear
+    }
+}

@@ -1,0 +1,88 @@
+// Stand-in for the CAD host's SDK (RhinoCommon): an axis-aligned box Min..Max.
+using System;
+using System.Collections.Generic;
+
+namespace Rhino.Geometry
+{
+    public partial struct BoundingBox
+    {
+        public Point3d Min, Max;
+
+        public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
+        public BoundingBox(double minX, double minY, double minZ, double maxX, double maxY, double maxZ)
+            : this(new Point3d(minX, minY, minZ), new Point3d(maxX, maxY, maxZ)) { }
+
+        public BoundingBox(IEnumerable<Point3d> points)
+        {
+            this = Unset;
+            foreach (Point3d p in points) Union(p);
+        }
+
+        public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
+        public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
+
+        public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
+        public Point3d Center => 0.5 * (Min + Max);
+        public Vector3d Diagonal => Max - Min;
+
+        // Bottom four counter-clockwise from Min, then the top four.
+        public Point3d[] GetCorners() => new[]
+        {
+            new Point3d(Min.X, Min.Y, Min.Z), new Point3d(Max.X, Min.Y, Min.Z), new Point3d(Max.X, Max.Y, Min.Z), new Point3d(Min.X, Max.Y, Min.Z),
+            new Point3d(Min.X, Min.Y, Max.Z), new Point3d(Max.X, Min.Y, Max.Z), new Point3d(Max.X, Max.Y, Max.Z), new Point3d(Min.X, Max.Y, Max.Z),
+        };
+
+        public void Union(Point3d p)
+        {
+            if (!p.IsValid) return;
+            if (!IsValid) { Min = Max = p; return; }
+            Min = new Point3d(Math.Min(Min.X, p.X), Math.Min(Min.Y, p.Y), Math.Min(Min.Z, p.Z));
+            Max = new Point3d(Math.Max(Max.X, p.X), Math.Max(Max.Y, p.Y), Math.Max(Max.Z, p.Z));
+        }
+
+        public void Union(BoundingBox other)
+        {
+            if (!other.IsValid) return;
+            if (!IsValid) { this = other; return; }
+            Union(other.Min);
+            Union(other.Max);
+        }
+
+        public static BoundingBox Union(BoundingBox a, BoundingBox b)
+        {
+            a.Union(b);
+            return a;
+        }
+
+        public void Inflate(double amount) => Inflate(amount, amount, amount);
+
+        public void Inflate(double xAmount, double yAmount, double zAmount)
+        {
+            if (!IsValid) return;
+            Vector3d d = new Vector3d(xAmount, yAmount, zAmount);
+            Min -= d;
+            Max += d;
+        }
+
+        public bool Contains(Point3d point) => Contains(point, false);
+
+        public bool Contains(Point3d p, bool strict) => IsValid && (strict
+            ? p.X > Min.X && p.X < Max.X && p.Y > Min.Y && p.Y < Max.Y && p.Z > Min.Z && p.Z < Max.Z
+            : p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z);
+
+        public bool Contains(BoundingBox box) => Contains(box, false);
+        public bool Contains(BoundingBox box, bool strict) => box.IsValid && Contains(box.Min, strict) && Contains(box.Max, strict);
+
+        // The box of the transformed corners.
+        public bool Transform(Transform xform)
+        {
+            if (!IsValid) return false;
+            Point3d[] c = GetCorners();
+            for (int i = 0; i < c.Length; i++) c[i] = xform * c[i];
+            this = new BoundingBox(c);
+            return IsValid;
+        }
+
+        public override string ToString() => Min + " - " + Max;
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in for the CAD host's SDK (RhinoCommon): a parameter interval [T0, T1].
+using System;
+using System.Globalization;
+
+namespace Rhino.Geometry
+{
+    public partial struct Interval : IEquatable<Interval>
+    {
+        public double T0, T1;
+
+        public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
+
+        public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
+
+        public double Min => Math.Min(T0, T1);
+        public double Max => Math.Max(T0, T1);
+        public double Mid => 0.5 * (T0 + T1);
+        public double Length => T1 - T0;
+        public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
+
+        public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
+        public double NormalizedParameterAt(double intervalParameter) => T1 == T0 ? 0 : (intervalParameter - T0) / (T1 - T0);
+        public bool IncludesParameter(double t) => t >= Min && t <= Max;
+        public bool Contains(double t) => IncludesParameter(t);
+
+        public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
+        public static bool operator !=(Interval a, Interval b) => !(a == b);
+        public bool Equals(Interval i) => this == i;
+        public override bool Equals(object obj) => obj is Interval i && this == i;
+        public override int GetHashCode() => T0.GetHashCode() ^ (T1.GetHashCode() * 397);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", T0, T1);
+    }
+}

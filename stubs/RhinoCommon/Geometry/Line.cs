@@ -1,0 +1,88 @@
+// Stand-in for the CAD host's SDK (RhinoCommon): a line segment From -> To.
+using System;
+using System.Globalization;
+
+namespace Rhino.Geometry
+{
+    public partial struct Line : IEquatable<Line>
+    {
+        public Point3d From, To;
+
+        public Line(Point3d from, Point3d to) { From = from; To = to; }
+        public Line(Point3d start, Vector3d span) : this(start, start + span) { }
+        public Line(Point3d start, Vector3d direction, double length) : this(start, start + direction * (length / direction.Length)) { }
+
+        public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
+
+        public double FromX { get => From.X; set => From.X = value; }
+        public double FromY { get => From.Y; set => From.Y = value; }
+        public double FromZ { get => From.Z; set => From.Z = value; }
+        public double ToX { get => To.X; set => To.X = value; }
+        public double ToY { get => To.Y; set => To.Y = value; }
+        public double ToZ { get => To.Z; set => To.Z = value; }
+
+        public bool IsValid => From.IsValid && To.IsValid && From != To;
+        public Vector3d Direction => To - From;
+        public double Length => From.DistanceTo(To);
+        public Vector3d UnitTangent
+        {
+            get
+            {
+                Vector3d d = Direction;
+                d.Unitize();
+                return d;
+            }
+        }
+
+        public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
+
+        public Point3d PointAt(double t) => From + (To - From) * t;
+
+        public double ClosestParameter(Point3d testPoint)
+        {
+            Vector3d d = Direction;
+            double l2 = d.SquareLength;
+            return l2 == 0 ? 0 : ((testPoint - From) * d) / l2;
+        }
+
+        public Point3d ClosestPoint(Point3d testPoint, bool limitToFiniteSegment)
+        {
+            double t = ClosestParameter(testPoint);
+            return PointAt(limitToFiniteSegment ? RhinoMath.Clamp(t, 0, 1) : t);
+        }
+
+        public double DistanceTo(Point3d testPoint, bool limitToFiniteSegment) => ClosestPoint(testPoint, limitToFiniteSegment).DistanceTo(testPoint);
+
+        public void Flip()
+        {
+            Point3d p = From;
+            From = To;
+            To = p;
+        }
+
+        // Moves From back by distanceFrom and To forward by distanceTo (negative values shorten).
+        public bool Extend(double distanceFrom, double distanceTo)
+        {
+            Vector3d d = UnitTangent;
+            if (d.IsZero) return false;
+            Point3d a = From - d * distanceFrom, b = To + d * distanceTo;
+            From = a;
+            To = b;
+            return true;
+        }
+
+        public bool Transform(Transform xform)
+        {
+            From = xform * From;
+            To = xform * To;
+            return true;
+        }
+
+        public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
+        public static bool operator !=(Line a, Line b) => !(a == b);
+        public bool Equals(Line l) => this == l;
+        public override bool Equals(object obj) => obj is Line l && this == l;
+        public override int GetHashCode() => From.GetHashCode() ^ (To.GetHashCode() * 397);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", From, To);
+    }
+}

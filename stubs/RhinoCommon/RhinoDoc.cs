@@ -1,0 +1,53 @@
+// Stand-in for the CAD host's SDK (RhinoCommon): the command line, one active document and its object table.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.DocObjects.Tables;
+using Rhino.Geometry;
+
+namespace Rhino
+{
+    public static partial class RhinoApp
+    {
+        public static void Write(string message) => Console.Write(message);
+        public static void WriteLine(string message) => Console.WriteLine(message);
+    }
+
+    public partial class RhinoDoc
+    {
+        public static RhinoDoc ActiveDoc { get; } = new RhinoDoc();
+
+        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public ObjectTable Objects { get; } = new ObjectTable();
+    }
+}
+
+namespace Rhino.DocObjects.Tables
+{
+    // Keeps a copy of each added geometry, in order.
+    public partial class ObjectTable : IEnumerable<object>
+    {
+        readonly List<object> items = new List<object>();
+
+        public int Count => items.Count;
+
+        Guid Add(object geometry)
+        {
+            items.Add(geometry);
+            return Guid.NewGuid();
+        }
+
+        public Guid AddPoint(Point3d point) => Add(point);
+        public Guid[] AddPoints(IEnumerable<Point3d> points) => points.Select(AddPoint).ToArray();
+        public Guid AddLine(Line line) => Add(line);
+        public Guid AddLine(Point3d from, Point3d to) => Add(new Line(from, to));
+        public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new Polyline(points));
+        public Guid AddCurve(Curve curve) => Add(curve.DuplicateCurve());
+        public Guid AddBrep(Brep brep) => Add(brep.DuplicateBrep());
+        public Guid AddMesh(Mesh mesh) => Add(mesh.DuplicateMesh());
+
+        public IEnumerator<object> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+    }
+}
