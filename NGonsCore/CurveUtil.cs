@@ -19,8 +19,20 @@ namespace NGonsCore
             return t;
         }
 
-        // Curve parameter remapped to 0..1 over the domain.
-        public static double TXAB(this Curve curve, double t) => curve.Domain.NormalizedParameterAt(t);
+        // Curve parameter remapped to 0..1 by the length up to t, as on a length-parameterised interpolated curve
+        // (the stand-in curve's parameter counts segments: t = segment index + fraction).
+        public static double TXAB(this Curve curve, double t)
+        {
+            curve.TryGetPolyline(out Polyline p);
+            double len = 0, part = 0;
+            for (int i = 0; i < p.Count - 1; i++)
+            {
+                double l = p[i].DistanceTo(p[i + 1]);
+                len += l;
+                part += l * Math.Max(0, Math.Min(1, t - i));
+            }
+            return len > 0 ? part / len : curve.Domain.NormalizedParameterAt(t);
+        }
 
         public static Line ExtendLine(this Line line, double distance) => line.ExtendLine(distance, distance);
 

@@ -38,9 +38,9 @@ namespace NGonsCore
 
         static List<int> AddLoop(Mesh mesh, Polyline loop, Plane pl, bool outer)
         {
-            var pts = loop.IsClosed ? loop.Take(loop.Count - 1).ToList() : loop.ToList();
-            if (loop.IsClockwiseClosedPolyline(pl) == outer) pts.Reverse();
-            return pts.Select(p => mesh.Vertices.Add(p)).ToList();
+            // Flip keeps the start corner, so paired loops of opposite winding still match.
+            Polyline p = loop.IsClockwiseClosedPolyline(pl) == outer ? loop.Flip() : loop;
+            return p.Take(p.IsClosed ? p.Count - 1 : p.Count).Select(q => mesh.Vertices.Add(q)).ToList();
         }
 
         // Quads between loops of equal count; otherwise triangles zipped along the loops' lengths.
@@ -91,7 +91,8 @@ namespace NGonsCore
                 for (int i = 0; i < poly.Count; i++)
                 {
                     Point3d a = uv[poly[i]], b = uv[poly[(i + 1) % poly.Count]];
-                    if ((a.Y > m.Y) == (b.Y > m.Y)) continue;
+                    // Seen from inside, the ray leaves through a rising edge; this also picks the right copy of a bridge.
+                    if (a.Y > m.Y || b.Y <= m.Y) continue;
                     double x = a.X + (m.Y - a.Y) * (b.X - a.X) / (b.Y - a.Y);
                     if (x >= m.X && x < hitX) { hitX = x; edge = i; }
                 }

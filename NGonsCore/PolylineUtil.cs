@@ -177,7 +177,7 @@ namespace NGonsCore
         }
 
         // Pieces of the polyline on either side of plane, split where it crosses: Item1 holds those
-        // below (against the normal), Item2 those above, each keyed in order along the polyline.
+        // above (on the normal side), Item2 those below, each keyed in order along the polyline.
         public static Tuple<SortedDictionary<int, Polyline>, SortedDictionary<int, Polyline>> SplitCurvesByPlane(Polyline pline, Plane plane)
         {
             var result = Tuple.Create(new SortedDictionary<int, Polyline>(), new SortedDictionary<int, Polyline>());
@@ -207,7 +207,7 @@ namespace NGonsCore
                 piece.Add(pts[i]);
                 if (!cut[i] && k < steps) continue;
                 double side = piece.Select(p => plane.DistanceTo(p)).OrderBy(d => -Math.Abs(d)).First();
-                var dict = side < 0 ? result.Item1 : result.Item2;
+                var dict = side > 0 ? result.Item1 : result.Item2;
                 if (Math.Abs(side) >= Eps) dict.Add(dict.Count, piece);
                 piece = new Polyline { pts[i] };
             }

@@ -374,7 +374,7 @@ namespace RhinoJoint2
         }
         public double GetInterpolatedRadius(Point3d p)
         {
-            return MathUtil.Interpolate(radii, centreCurve.TCP(p), Interpolation.Linear);
+            return GetInterpolatedRadius(GetCP(p));
         }
 
 

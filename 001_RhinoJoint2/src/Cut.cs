@@ -72,7 +72,7 @@ namespace RhinoJoint2
         {
             Cut c = (Cut)MemberwiseClone();
             c.plines = plines.Select(p => p.Duplicate()).ToList();
-            c.notchesTypes = notchesTypes.Select(t => (byte[])t.Clone()).ToList();
+            c.notchesTypes = new List<byte[]>(notchesTypes);
             c.breps = breps.Select(b => b.DuplicateBrep()).ToList();
             c.binaryPline = binaryPline?.Duplicate();
             return c;

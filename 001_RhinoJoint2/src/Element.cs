@@ -316,14 +316,12 @@ namespace RhinoJoint2
             for (int i = 0; i < ev.Count; i++)
             {
                 if (ev[i] != Vector3d.Unset)
-                    ev[i].Transform(x);
+                    ev[i] = x * ev[i];
             }
 
             plGroup.Transform(x);
             bbox.Transform(x);
             bboxAligned.Transform(x);
-
-            for (int i = 0; i < ev.Count; i++) ev[i].Transform(x);
 
             if (mesh != null) mesh.Transform(x);
 
@@ -373,6 +371,7 @@ namespace RhinoJoint2
                     temp.key = string.Join(";", t);
                     temp.fID = count;
                     count++;
+                    elements_.Add(temp);
                 }
 
                 pass.Add(elements_);

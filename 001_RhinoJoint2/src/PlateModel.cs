@@ -114,22 +114,23 @@ namespace RhinoJoint2
                 {
                     if (!kp.Value.cuts[i].merge) continue;
 
-                    // Holes are added as extra polylines next to the outline. A pair where neither
-                    // polyline touches the plane of outlines[0] is skipped without notice.
+                    // Holes are added as copies next to the outline (shared with the cut, they would move
+                    // twice in Transform). A pair where neither polyline touches the plane of outlines[0]
+                    // is skipped without notice.
                     if (kp.Value.cuts[i].CutOrHole)
                     {
                         for (int j = 0; j < kp.Value.cuts[i].plines.Count; j +=2)
                         {
                             if (Math.Abs(kp.Value.outlines[0].plane.DistanceTo(kp.Value.cuts[i].plines[j][0])) < 0.01)
                             {
-                                kp.Value.outlines[0].plines.Add(kp.Value.cuts[i].plines[j]);
-                                kp.Value.outlines[1].plines.Add(kp.Value.cuts[i].plines[j + 1]);
+                                kp.Value.outlines[0].plines.Add(kp.Value.cuts[i].plines[j].Duplicate());
+                                kp.Value.outlines[1].plines.Add(kp.Value.cuts[i].plines[j + 1].Duplicate());
                                 continue;
                             }
                             else if (Math.Abs(kp.Value.outlines[0].plane.DistanceTo(kp.Value.cuts[i].plines[j + 1][0])) < 0.01)
                             {
-                                kp.Value.outlines[1].plines.Add(kp.Value.cuts[i].plines[j]);
-                                kp.Value.outlines[0].plines.Add(kp.Value.cuts[i].plines[j+1]);
+                                kp.Value.outlines[1].plines.Add(kp.Value.cuts[i].plines[j].Duplicate());
+                                kp.Value.outlines[0].plines.Add(kp.Value.cuts[i].plines[j+1].Duplicate());
                                 continue;
                             }
 

@@ -42,11 +42,12 @@ namespace RhinoJoint2
 
         // Shared cuts or volumes (one instance in both lists) are moved once.
         IEnumerable<Cut> Cuts => malePlines.Concat(femalePlines).Distinct();
+        IEnumerable<Polyline> Plines => Cuts.SelectMany(c => c.plines.Append(c.binaryPline)).Where(p => p != null);
         IEnumerable<Brep> Volumes => cuttersMale.Concat(cuttersFemale).Concat(Cuts.SelectMany(c => c.breps)).Where(b => b != null).Distinct();
 
         public void Transform(Transform xform)
         {
-            foreach (Polyline p in Cuts.SelectMany(c => c.plines.Append(c.binaryPline)).Where(p => p != null)) p.Transform(xform);
+            foreach (Polyline p in Plines) p.Transform(xform);
             foreach (Brep b in Volumes) b.Transform(xform);
         }
 
@@ -69,7 +70,7 @@ namespace RhinoJoint2
             Func<Point3d, Point3d> map = p => Trilinear(c, p);
             if (fromLocalToGlobal == 0) map = p => Untrilinear(c, p);
 
-            foreach (Polyline p in Cuts.SelectMany(x => x.plines.Append(x.binaryPline)).Where(p => p != null))
+            foreach (Polyline p in Plines)
                 for (int i = 0; i < p.Count; i++) p[i] = map(p[i]);
 
             Vector3d[] ax = new Vector3d[3];

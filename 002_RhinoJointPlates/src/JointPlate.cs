@@ -56,7 +56,7 @@ namespace RhinoJointPlates
             // The constructor reruns the B0 ordering; since this.types already has the chosen side
             // first, the order is kept unless neither side is B0, in which case the pair is
             // swapped again.
-            PlateJoint newJ = new PlateJoint(this.id, this.f0, this.f1, this.e0, this.e1, this.jointArea, this.jointLines, this.types);
+            PlateJoint newJ = new PlateJoint(this.id, this.f0, this.f1, this.e0, this.e1, this.jointArea, new List<Line>(this.jointLines), this.types);
             for (int i = 0; i < this.jointVolume.Count; i++)
             {
                 // Volumes are copied into new polylines so the duplicate can be transformed
@@ -78,9 +78,10 @@ namespace RhinoJointPlates
             }
             for (int i = 0; i < this.jointLines.Count; i++)
             {
-                // Line is a struct, so this call works only because List indexing of a struct
-                // returns a copy; the stored line is not changed.
-                this.jointLines[i].Transform(xform);
+                // Line is a struct: the list hands out a copy, which is moved and written back.
+                Line line = this.jointLines[i];
+                line.Transform(xform);
+                this.jointLines[i] = line;
             }
             for (int i = 0; i < this.jointVolume.Count; i++)
             {
