@@ -8,16 +8,7 @@ namespace NGonsCore
     public static class LineUtil
     {
         // Parameters of the closest points of the two unbounded lines; false when parallel.
-        static bool ClosestParameters(Line a, Line b, out double s, out double t)
-        {
-            Vector3d u = a.Direction, v = b.Direction, w = a.From - b.From;
-            double uu = u * u, vv = v * v, uv = u * v, uw = u * w, vw = v * w, den = uu * vv - uv * uv;
-            s = t = 0;
-            if (den <= 1e-12 * uu * vv) return false;
-            s = (uv * vw - vv * uw) / den;
-            t = (uu * vw - uv * uw) / den;
-            return true;
-        }
+        static bool ClosestParameters(Line a, Line b, out double s, out double t) => Rhino.Geometry.Intersect.Intersection.LineLine(a, b, out s, out t);
 
         // Crossing of two unbounded lines (the middle of their closest points); Unset when parallel.
         public static Point3d LineLine(Line a, Line b)
