@@ -104,6 +104,8 @@ namespace NGonsCore
                 {
                     Point3d q = uv[poly[i]];
                     if (poly[i] == p0 || !InTriangle(q, m, hit, p) && !InTriangle(q, m, p, hit)) continue;
+                    // Of the copies of a bridged vertex only the one whose corner opens towards m will do.
+                    if (!InCone(uv[poly[(i + poly.Count - 1) % poly.Count]], q, uv[poly[(i + 1) % poly.Count]], m)) continue;
                     double angle = Math.Atan2(Math.Abs(q.Y - m.Y), q.X - m.X);
                     if (angle < best) { best = angle; pi = i; }
                 }
@@ -143,6 +145,10 @@ namespace NGonsCore
         const double Eps = 1e-9;
 
         static double Cross(Point3d a, Point3d b, Point3d c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
+
+        // m lies inside the corner at b of the counter-clockwise polygon (a before b, c after it).
+        static bool InCone(Point3d a, Point3d b, Point3d c, Point3d m) =>
+            Cross(a, b, c) >= 0 ? Cross(a, b, m) > 0 && Cross(b, c, m) > 0 : Cross(a, b, m) > 0 || Cross(b, c, m) > 0;
 
         static bool InTriangle(Point3d p, Point3d a, Point3d b, Point3d c) =>
             Cross(a, b, p) >= -Eps && Cross(b, c, p) >= -Eps && Cross(c, a, p) >= -Eps;
