@@ -239,7 +239,9 @@ namespace NGonsCore
         public static Polyline InsertClosedPlineToClosedPline(Polyline shape, Polyline cut, Polyline outline, Polyline outlineBackup, bool takeOutside = false)
         {
             Plane pl = outlineBackup.plane();
-            var region = new List<Polyline> { cut, shape }.Select(p => p.IsClockwiseClosedPolyline(pl) ? p.Flip() : p);
+            // Cleaned first: zero-width parts of the region on an edge the outline touches keep Clipper from joining them.
+            List<Polyline> region = Polyline3D.Boolean(ClipType.Union, new List<Polyline> { cut, shape }.Select(p => p.IsClockwiseClosedPolyline(pl) ? p.Flip() : p),
+                new List<Polyline>(), pl, 1e-6, false, 0);
             List<Polyline> res = Polyline3D.Boolean(takeOutside ? ClipType.Union : ClipType.Difference,
                 new List<Polyline> { outline }, region, pl, 1e-6, false, 0);
             if (res.Count == 0) return new Polyline(outline);

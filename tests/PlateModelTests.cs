@@ -193,4 +193,36 @@ public class PlateModelTests
         Assert.Equal(m.plateJoints[0].jointArea[0].Count, d.plateJoints[0].jointArea[0].Count);
         Assert.True(m.plateJoints[0].jointArea[0][0].DistanceTo(d.plateJoints[0].jointArea[0][0]) < 1e-6);
     }
+    [Fact]
+    public void MitredCornerFingers_InterlockWhicheverWayTheStandingPlatesFacesRun()
+    {
+        // A lies flat (z 0..10), B stands at its end (x 90..100); their 45-degree ends meet on x + z = 100.
+        // Swapping B's caps swaps its faces, which sends SmallSmall through its other plane order.
+        Vector3d x = new Vector3d(100, 0, 0), y = new Vector3d(0, 50, 0), z = new Vector3d(0, 0, 100), t = new Vector3d(-10, 0, 10);
+        foreach (bool swap in new[] { false, true })
+        {
+            Element standing = swap ? Scenes.Plate(1, new Point3d(90, 0, 10), y, z, -t) : Scenes.Plate(1, new Point3d(100, 0, 0), y, z, t);
+            Tile finger = TileModels.BB_Finger(1, 6, false, false, 0, 0);
+            PlateModel m = Solve(new Elements(new List<Element> { Scenes.Plate(0, Point3d.Origin, x, y, t), standing }), finger, finger);
+            Assert.Single(m.plateJoints);
+
+            // 6 is made odd: five fingers of 8 on the joint line y 5..45. Across the corner square (x 90..100,
+            // z 0..10) each point belongs to exactly one plate, alike on both faces of each, and the owner
+            // changes from finger to finger.
+            Polyline[] a = m.plates["0;0"].outlines.Take(2).Select(o => o.plines[0]).ToArray();
+            Polyline[] b = m.plates["0;1"].outlines.Take(2).Select(o => new Polyline(o.plines[0].Select(p => new Point3d(p.Y, p.Z, 0)))).ToArray();
+            bool[] owner = new bool[5];
+            for (double v = 5.5; v < 45; v += 1)
+                foreach (double u in new[] { 91.0, 99.0 })
+                    foreach (double w in new[] { 1.0, 9.0 })
+                    {
+                        bool inA = Inside(a[0], u, v), inB = Inside(b[0], v, w);
+                        Assert.True(inA == Inside(a[1], u, v) && inB == Inside(b[1], v, w) && inA != inB, $"{swap}: ({u}, {v}, {w}) in A {inA}, in B {inB}");
+                        int k = (int)((v - 5) / 8);
+                        if (v - 5 - 8 * k < 1) owner[k] = inA;
+                        Assert.Equal(owner[k], inA);
+                    }
+            for (int k = 0; k < 4; k++) Assert.NotEqual(owner[k], owner[k + 1]);
+        }
+    }
 }

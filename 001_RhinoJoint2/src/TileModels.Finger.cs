@@ -22,6 +22,9 @@ namespace RhinoJoint2
         /// ends at x = 0 ("BB_Finger_In"); out of plane it is made odd ("BB_Finger_Out") and miter
         /// pulls its end fingers in. An even type mirrors the seam in x, depth lengthens the
         /// fingers and dovetail widens each finger's tip by that share of its width.
+        /// Male cuts start on the z = -0.5 face, female ones on z = 0.5. At a corner the solvers give
+        /// each plate the side whose first face lies nearer the far side of its end, which need not
+        /// be the side the plate is on, so out of plane the regions stop at the fingers' tips.
         /// </summary>
         public static Tile BB_Finger(int type = 1, int divisions = 6, bool inPlane = true, bool miter = false, double depth = 0, double dovetail = 0)
         {
@@ -50,7 +53,7 @@ namespace RhinoJoint2
             w.Add(w[w.Count - 1] + Vector3d.YAxis * 0.001);
 
             // The region between the seam and x = far. Its last four points close the part beyond
-            // x = g, which lies wholly inside it.
+            // x = g (none when far = g), which lies wholly inside it.
             Polyline Region(double g, double far, double z)
             {
                 double y0 = w[0].Y, y1 = w[w.Count - 1].Y;
@@ -59,10 +62,11 @@ namespace RhinoJoint2
                 p.AddRange(new[] { new Point3d(g, y1, z), new Point3d(far, y1, z), new Point3d(far, y0, z), p[0] });
                 return p;
             }
-            Cut Side(double g, bool add) => new Cut(-1, Region(g, g * 2, -0.5), Region(g, g * 2, 0.5), CutType.Mill, false, false, 0, false, add, true);
+            Cut Side(double g, bool add, double z) =>
+                new Cut(-1, Region(g, inPlane ? g * 2 : g, z), Region(g, inPlane ? g * 2 : g, -z), CutType.Mill, false, false, 0, false, add, true);
 
             double m = Math.Abs(h);
-            Cut[] male = { Side(m, false), Side(-m, true) }, female = { Side(-m, false), Side(m, true) };
+            Cut[] male = { Side(m, false, -0.5), Side(-m, true, -0.5) }, female = { Side(-m, false, 0.5), Side(m, true, 0.5) };
             return new Tile(inPlane ? "BB_Finger_In" : "BB_Finger_Out", male, female, -1,
                 new double[] { type, divisions, inPlane ? 1 : 0, miter ? 1 : 0, depth, dovetail, 0, 0, 0, 0 })
             {
