@@ -1,4 +1,4 @@
 namespace NGonsCore.Clipper642
 {
-    public enum ClipType { Intersection, Union, Difference, Xor }
+    public enum ClipType { Intersection, Union, Difference }
 }

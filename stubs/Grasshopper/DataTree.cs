@@ -16,8 +16,6 @@ namespace Grasshopper
         public int DataCount => branches.Values.Sum(b => b.Count);
 
         public List<T> Branch(GH_Path path) => branches.TryGetValue(path, out List<T> b) ? b : null;
-
-        public void Add(T data, GH_Path path) => EnsurePath(path).Add(data);
         public void AddRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
 
         List<T> EnsurePath(GH_Path path)

@@ -9,7 +9,7 @@ using Rhino.Display;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_Exposure { primary, secondary, tertiary }
+    public enum GH_Exposure { primary, tertiary }
 
     public interface IGH_PreviewArgs
     {
@@ -24,18 +24,11 @@ namespace Grasshopper.Kernel
 
     public abstract partial class GH_Component
     {
-        public string Name { get; set; }
-        public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
-
         public readonly List<GH_Param> Inputs = new List<GH_Param>();
         public readonly List<GH_Param> Outputs = new List<GH_Param>();
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
             RegisterInputParams(new GH_InputParamManager(Inputs));
             RegisterOutputParams(new GH_OutputParamManager(Outputs));
         }
@@ -43,7 +36,6 @@ namespace Grasshopper.Kernel
         public abstract Guid ComponentGuid { get; }
         public virtual GH_Exposure Exposure => GH_Exposure.primary;
         protected virtual Bitmap Icon => null;
-        public Bitmap Icon_24x24 => Icon;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);

@@ -7,17 +7,10 @@ namespace Grasshopper.Kernel
 
     public partial class GH_Param
     {
-        public string Name, NickName, Description, TypeName;
-        public GH_ParamAccess Access;
         public bool Optional;
         // Inputs: the data the host gives (or the default until it does). Outputs: what the solve set.
         public List<object> Data = new List<object>();
         public object Value;
-
-        public GH_Param(string typeName, string name, string nickName, string description, GH_ParamAccess access)
-        {
-            TypeName = typeName; Name = name; NickName = nickName; Description = description; Access = access;
-        }
     }
 
     public partial class GH_InputParamManager
@@ -27,18 +20,16 @@ namespace Grasshopper.Kernel
 
         public GH_Param this[int index] => list[index];
 
-        int Add(string type, string name, string nickName, string description, GH_ParamAccess access, params object[] defaults)
+        int Add(params object[] defaults)
         {
-            var p = new GH_Param(type, name, nickName, description, access);
+            var p = new GH_Param();
             p.Data.AddRange(defaults);
             list.Add(p);
             return list.Count - 1;
         }
 
-        public int AddGenericParameter(string name, string nickName, string description, GH_ParamAccess access) =>
-            Add("Generic", name, nickName, description, access);
-        public int AddBooleanParameter(string name, string nickName, string description, GH_ParamAccess access, bool @default) =>
-            Add("Boolean", name, nickName, description, access, @default);
+        public int AddGenericParameter(string name, string nickName, string description, GH_ParamAccess access) => Add();
+        public int AddBooleanParameter(string name, string nickName, string description, GH_ParamAccess access, bool @default) => Add(@default);
     }
 
     public partial class GH_OutputParamManager
@@ -46,19 +37,14 @@ namespace Grasshopper.Kernel
         readonly List<GH_Param> list;
         public GH_OutputParamManager(List<GH_Param> list) { this.list = list; }
 
-        public GH_Param this[int index] => list[index];
-
-        int Add(string type, string name, string nickName, string description, GH_ParamAccess access)
+        int Add()
         {
-            list.Add(new GH_Param(type, name, nickName, description, access));
+            list.Add(new GH_Param());
             return list.Count - 1;
         }
 
-        public int AddGenericParameter(string name, string nickName, string description, GH_ParamAccess access) =>
-            Add("Generic", name, nickName, description, access);
-        public int AddCurveParameter(string name, string nickName, string description, GH_ParamAccess access) =>
-            Add("Curve", name, nickName, description, access);
-        public int AddBrepParameter(string name, string nickName, string description, GH_ParamAccess access) =>
-            Add("Brep", name, nickName, description, access);
+        public int AddGenericParameter(string name, string nickName, string description, GH_ParamAccess access) => Add();
+        public int AddCurveParameter(string name, string nickName, string description, GH_ParamAccess access) => Add();
+        public int AddBrepParameter(string name, string nickName, string description, GH_ParamAccess access) => Add();
     }
 }

@@ -7,18 +7,8 @@ namespace Rhino.Display
 {
     public partial class DisplayPipeline
     {
-        public readonly List<DrawnPolyline> Drawn = new List<DrawnPolyline>();
+        public readonly List<Polyline> Drawn = new List<Polyline>();
 
-        public void DrawPolyline(IEnumerable<Point3d> polyline, Color color, int thickness) =>
-            Drawn.Add(new DrawnPolyline(new Polyline(polyline), color, thickness));
-    }
-
-    public partial class DrawnPolyline
-    {
-        public readonly Polyline Polyline;
-        public readonly Color Color;
-        public readonly int Thickness;
-
-        public DrawnPolyline(Polyline polyline, Color color, int thickness) { Polyline = polyline; Color = color; Thickness = thickness; }
+        public void DrawPolyline(IEnumerable<Point3d> polyline, Color color, int thickness) => Drawn.Add(new Polyline(polyline));
     }
 }

@@ -7,14 +7,8 @@ namespace Rhino.Geometry.Intersect
 {
     public partial class IntersectionEvent
     {
-        public bool IsOverlap { get; internal set; }
-        public bool IsPoint => !IsOverlap;
         public Point3d PointA { get; internal set; }
-        public Point3d PointA2 { get; internal set; }
-        public Point3d PointB { get; internal set; }
-        public Point3d PointB2 { get; internal set; }
         public double ParameterA { get; internal set; }
-        public Interval OverlapA { get; internal set; }
     }
 
     public partial class CurveIntersections : IEnumerable<IntersectionEvent>
@@ -64,16 +58,6 @@ namespace Rhino.Geometry.Intersect
             return true;
         }
 
-        // A unit-length piece of the common line, starting at the point nearest planeA's origin.
-        public static bool PlanePlane(Plane planeA, Plane planeB, out Line intersectionLine)
-        {
-            intersectionLine = Line.Unset;
-            Vector3d d = Vector3d.CrossProduct(planeA.ZAxis, planeB.ZAxis);
-            if (!d.Unitize() || !PlanePlanePlane(planeA, planeB, new Plane(planeA.Origin, d), out Point3d p)) return false;
-            intersectionLine = new Line(p, p + d);
-            return true;
-        }
-
         // The infinite line clipped to the box grown by tolerance on every side.
         public static bool LineBox(Line line, Box box, double tolerance, out Interval lineParameters)
         {
@@ -109,8 +93,8 @@ namespace Rhino.Geometry.Intersect
             double[] d = P.Take(m).Select(p => plane.DistanceTo(p)).ToArray();
             int s = 0;
             if (closed) s = Array.FindIndex(d, x => Math.Abs(x) > tolerance);
-            if (s < 0) return new CurveIntersections(new List<IntersectionEvent> { Event(P[0], P[m], 0, m, true) });
-            int cnt = closed ? m + 1 : m, r0 = -1, r1 = -1;
+            if (s < 0) return new CurveIntersections(new List<IntersectionEvent> { Event(P[0], 0) });
+            int cnt = closed ? m + 1 : m, r0 = -1;
             var ev = new List<IntersectionEvent>();
             for (int k = 0; k <= cnt; k++)
             {
@@ -118,26 +102,22 @@ namespace Rhino.Geometry.Intersect
                 if (k < cnt && Math.Abs(d[i]) <= tolerance)
                 {
                     if (r0 < 0) r0 = i;
-                    r1 = i;
                     continue;
                 }
-                if (r0 >= 0) ev.Add(Event(P[r0], P[r1], r0, r1, r0 != r1));
+                if (r0 >= 0) ev.Add(Event(P[r0], r0));
                 r0 = -1;
                 int j = (s + k - 1) % m;
                 if (k > 0 && k < cnt && Math.Abs(d[j]) > tolerance && d[j] * d[i] < 0)
                 {
                     double f = d[j] / (d[j] - d[i]);
                     Point3d p = P[j] + (P[j + 1] - P[j]) * f;
-                    ev.Add(Event(p, p, j + f, j + f, false));
+                    ev.Add(Event(p, j + f));
                 }
             }
             return ev.Count == 0 ? null : new CurveIntersections(ev.OrderBy(e => e.ParameterA).ToList());
         }
 
-        static IntersectionEvent Event(Point3d a, Point3d a2, double t0, double t1, bool overlap) => new IntersectionEvent
-        {
-            IsOverlap = overlap, PointA = a, PointA2 = a2, PointB = a, PointB2 = a2, ParameterA = t0, OverlapA = new Interval(t0, t1)
-        };
+        static IntersectionEvent Event(Point3d a, double t0) => new IntersectionEvent { PointA = a, ParameterA = t0 };
 
         // Hits of the polyline segments on the mesh triangles, ordered along the polyline, repeats (shared edges) removed.
         static Point3d[] MeshSegments(Mesh mesh, IList<Point3d> pts, out int[] faceIds)

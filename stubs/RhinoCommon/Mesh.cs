@@ -1,5 +1,4 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): a mesh of vertices and triangle/quad faces.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry.Collections;
@@ -12,8 +11,6 @@ namespace Rhino.Geometry
 
         public MeshFace(int a, int b, int c) : this(a, b, c, c) { }
         public MeshFace(int a, int b, int c, int d) { A = a; B = b; C = c; D = d; }
-
-        public bool IsTriangle => C == D;
         public bool IsQuad => C != D;
     }
 
@@ -94,7 +91,6 @@ namespace Rhino.Geometry.Collections
         public int Count => items.Count;
         public Point3d this[int index] { get => items[index]; set => items[index] = value; }
         public int Add(Point3d vertex) { items.Add(vertex); return items.Count - 1; }
-        public int Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public IEnumerator<Point3d> GetEnumerator() => items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }

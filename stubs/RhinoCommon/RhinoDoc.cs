@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
 
@@ -30,8 +29,6 @@ namespace Rhino.DocObjects.Tables
     {
         readonly List<object> items = new List<object>();
 
-        public int Count => items.Count;
-
         Guid Add(object geometry)
         {
             items.Add(geometry);
@@ -39,13 +36,8 @@ namespace Rhino.DocObjects.Tables
         }
 
         public Guid AddPoint(Point3d point) => Add(point);
-        public Guid[] AddPoints(IEnumerable<Point3d> points) => points.Select(AddPoint).ToArray();
         public Guid AddLine(Line line) => Add(line);
-        public Guid AddLine(Point3d from, Point3d to) => Add(new Line(from, to));
         public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new Polyline(points));
-        public Guid AddCurve(Curve curve) => Add(curve.DuplicateCurve());
-        public Guid AddBrep(Brep brep) => Add(brep.DuplicateBrep());
-        public Guid AddMesh(Mesh mesh) => Add(mesh.DuplicateMesh());
 
         public IEnumerator<object> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();

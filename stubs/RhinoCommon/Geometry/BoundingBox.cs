@@ -9,8 +9,6 @@ namespace Rhino.Geometry
         public Point3d Min, Max;
 
         public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
-        public BoundingBox(double minX, double minY, double minZ, double maxX, double maxY, double maxZ)
-            : this(new Point3d(minX, minY, minZ), new Point3d(maxX, maxY, maxZ)) { }
 
         public BoundingBox(IEnumerable<Point3d> points)
         {
@@ -19,11 +17,8 @@ namespace Rhino.Geometry
         }
 
         public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
-        public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
 
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
-        public Point3d Center => 0.5 * (Min + Max);
-        public Vector3d Diagonal => Max - Min;
 
         // Bottom four counter-clockwise from Min, then the top four.
         public Point3d[] GetCorners() => new[]
@@ -48,12 +43,6 @@ namespace Rhino.Geometry
             Union(other.Max);
         }
 
-        public static BoundingBox Union(BoundingBox a, BoundingBox b)
-        {
-            a.Union(b);
-            return a;
-        }
-
         public void Inflate(double amount) => Inflate(amount, amount, amount);
 
         public void Inflate(double xAmount, double yAmount, double zAmount)
@@ -64,14 +53,7 @@ namespace Rhino.Geometry
             Max += d;
         }
 
-        public bool Contains(Point3d point) => Contains(point, false);
-
-        public bool Contains(Point3d p, bool strict) => IsValid && (strict
-            ? p.X > Min.X && p.X < Max.X && p.Y > Min.Y && p.Y < Max.Y && p.Z > Min.Z && p.Z < Max.Z
-            : p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z);
-
-        public bool Contains(BoundingBox box) => Contains(box, false);
-        public bool Contains(BoundingBox box, bool strict) => box.IsValid && Contains(box.Min, strict) && Contains(box.Max, strict);
+        public bool Contains(Point3d p) => IsValid && p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
 
         // The box of the transformed corners.
         public bool Transform(Transform xform)
@@ -82,7 +64,5 @@ namespace Rhino.Geometry
             this = new BoundingBox(c);
             return IsValid;
         }
-
-        public override string ToString() => Min + " - " + Max;
     }
 }

@@ -10,8 +10,6 @@ namespace Rhino.Geometry
 
         public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { Plane = basePlane; X = xSize; Y = ySize; Z = zSize; }
 
-        public Box(BoundingBox bbox) : this(Plane.WorldXY, new Interval(bbox.Min.X, bbox.Max.X), new Interval(bbox.Min.Y, bbox.Max.Y), new Interval(bbox.Min.Z, bbox.Max.Z)) { }
-
         // The smallest box in the plane's frame that holds all points.
         public Box(Plane basePlane, IEnumerable<Point3d> points)
         {
@@ -25,11 +23,8 @@ namespace Rhino.Geometry
             Z = new Interval(b.Min.Z, b.Max.Z);
         }
 
-        public static Box Unset => new Box(Plane.Unset, Interval.Unset, Interval.Unset, Interval.Unset);
-
         public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid && Z.IsValid;
         public Point3d Center => PointAt(0.5, 0.5, 0.5);
-        public BoundingBox BoundingBox => new BoundingBox(GetCorners());
 
         // Normalized parameters: (0,0,0) is the corner at X.T0, Y.T0, Z.T0; (1,1,1) the opposite one.
         public Point3d PointAt(double x, double y, double z) => Plane.PointAt(X.ParameterAt(x), Y.ParameterAt(y), Z.ParameterAt(z));

@@ -9,12 +9,9 @@ namespace Rhino.Geometry
         public double Radius;
 
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
-        public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.ZAxis), radius) { }
 
         public Point3d Center { get => Plane.Origin; set => Plane.Origin = value; }
         public Vector3d Normal => Plane.ZAxis;
-        public double Circumference => 2 * Math.PI * Math.Abs(Radius);
-        public bool IsValid => Plane.IsValid && RhinoMath.IsValidDouble(Radius) && Radius > 0;
 
         // t in radians from the plane's XAxis, counter-clockwise about its ZAxis.
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));

@@ -1,10 +1,9 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): a parameter interval [T0, T1].
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public partial struct Interval : IEquatable<Interval>
+    public partial struct Interval
     {
         public double T0, T1;
 
@@ -20,14 +19,10 @@ namespace Rhino.Geometry
 
         public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
         public double NormalizedParameterAt(double intervalParameter) => T1 == T0 ? 0 : (intervalParameter - T0) / (T1 - T0);
-        public bool IncludesParameter(double t) => t >= Min && t <= Max;
-        public bool Contains(double t) => IncludesParameter(t);
 
         public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
         public static bool operator !=(Interval a, Interval b) => !(a == b);
-        public bool Equals(Interval i) => this == i;
         public override bool Equals(object obj) => obj is Interval i && this == i;
         public override int GetHashCode() => T0.GetHashCode() ^ (T1.GetHashCode() * 397);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", T0, T1);
     }
 }

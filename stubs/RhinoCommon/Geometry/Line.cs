@@ -1,16 +1,12 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): a line segment From -> To.
-using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public partial struct Line : IEquatable<Line>
+    public partial struct Line
     {
         public Point3d From, To;
 
         public Line(Point3d from, Point3d to) { From = from; To = to; }
-        public Line(Point3d start, Vector3d span) : this(start, start + span) { }
-        public Line(Point3d start, Vector3d direction, double length) : this(start, start + direction * (length / direction.Length)) { }
 
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
 
@@ -33,8 +29,6 @@ namespace Rhino.Geometry
                 return d;
             }
         }
-
-        public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
 
         public Point3d PointAt(double t) => From + (To - From) * t;
 
@@ -80,9 +74,7 @@ namespace Rhino.Geometry
 
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
         public static bool operator !=(Line a, Line b) => !(a == b);
-        public bool Equals(Line l) => this == l;
         public override bool Equals(object obj) => obj is Line l && this == l;
         public override int GetHashCode() => From.GetHashCode() ^ (To.GetHashCode() * 397);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", From, To);
     }
 }

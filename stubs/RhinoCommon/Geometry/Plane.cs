@@ -1,10 +1,8 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): a plane with an orthonormal, right-handed frame.
-using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public partial struct Plane : IEquatable<Plane>
+    public partial struct Plane
     {
         public Point3d Origin;
         public Vector3d XAxis, YAxis, ZAxis;
@@ -30,14 +28,9 @@ namespace Rhino.Geometry
             YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
         }
 
-        public Plane(Point3d origin, Point3d xPoint, Point3d yPoint) : this(origin, xPoint - origin, yPoint - origin) { }
-
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
         public static Plane WorldYZ => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.YAxis, YAxis = Vector3d.ZAxis, ZAxis = Vector3d.XAxis };
-        public static Plane WorldZX => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.ZAxis, YAxis = Vector3d.XAxis, ZAxis = Vector3d.YAxis };
         public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
-
-        public Vector3d Normal => ZAxis;
         public bool IsValid => Origin.IsValid && XAxis.IsValid && YAxis.IsValid && ZAxis.IsValid && !ZAxis.IsTiny(RhinoMath.SqrtEpsilon);
 
         public Point3d PointAt(double u, double v) => Origin + u * XAxis + v * YAxis;
@@ -67,14 +60,6 @@ namespace Rhino.Geometry
             return IsValid;
         }
 
-        public void Flip()
-        {
-            Vector3d x = XAxis;
-            XAxis = YAxis;
-            YAxis = x;
-            ZAxis = -ZAxis;
-        }
-
         public bool Transform(Transform xform)
         {
             if (!IsValid) return false;
@@ -90,9 +75,7 @@ namespace Rhino.Geometry
 
         public static bool operator ==(Plane a, Plane b) => a.Origin == b.Origin && a.XAxis == b.XAxis && a.YAxis == b.YAxis && a.ZAxis == b.ZAxis;
         public static bool operator !=(Plane a, Plane b) => !(a == b);
-        public bool Equals(Plane p) => this == p;
         public override bool Equals(object obj) => obj is Plane p && this == p;
         public override int GetHashCode() => Origin.GetHashCode() ^ (XAxis.GetHashCode() * 31) ^ (YAxis.GetHashCode() * 131);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin={0} XAxis={1}, YAxis={2}, ZAxis={3}", Origin, XAxis, YAxis, ZAxis);
     }
 }

@@ -10,16 +10,6 @@ namespace Rhino.Geometry
         public Polyline(int initialCapacity) : base(initialCapacity) { }
         public Polyline(IEnumerable<Point3d> collection) : base(collection) { }
 
-        public bool IsValid
-        {
-            get
-            {
-                if (Count < 2) return false;
-                foreach (Point3d p in this) if (!p.IsValid) return false;
-                return true;
-            }
-        }
-
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.ZeroTolerance;
         public int SegmentCount => Math.Max(Count - 1, 0);
 

@@ -7,11 +7,6 @@ namespace Rhino.Geometry
         public Interval X, Y;
 
         public Rectangle3d(Plane plane, Interval width, Interval height) { Plane = plane; X = width; Y = height; }
-        public Rectangle3d(Plane plane, double width, double height) : this(plane, new Interval(0, width), new Interval(0, height)) { }
-
-        public double Width => System.Math.Abs(X.Length);
-        public double Height => System.Math.Abs(Y.Length);
-        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid;
         public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
 
         // 0: (X.T0, Y.T0), 1: (X.T1, Y.T0), 2: (X.T1, Y.T1), 3: (X.T0, Y.T1).

@@ -3,7 +3,7 @@ using System;
 
 namespace Rhino.Geometry
 {
-    public partial struct Transform : IEquatable<Transform>
+    public partial struct Transform
     {
         public double M00, M01, M02, M03, M10, M11, M12, M13, M20, M21, M22, M23, M30, M31, M32, M33;
 
@@ -82,9 +82,6 @@ namespace Rhino.Geometry
 
         // Maps the frame of plane0 onto the frame of plane1.
         public static Transform PlaneToPlane(Plane plane0, Plane plane1) => Frame(plane1) * Frame(plane0).Inverse();
-
-        // Maps coordinates relative to plane0 to coordinates of the same point relative to plane1.
-        public static Transform ChangeBasis(Plane plane0, Plane plane1) => Frame(plane1).Inverse() * Frame(plane0);
 
         public static Transform PlanarProjection(Plane plane)
         {
@@ -172,7 +169,6 @@ namespace Rhino.Geometry
         }
 
         public static bool operator !=(Transform a, Transform b) => !(a == b);
-        public bool Equals(Transform t) => this == t;
         public override bool Equals(object obj) => obj is Transform t && this == t;
         public override int GetHashCode() => M00.GetHashCode() ^ M11.GetHashCode() * 31 ^ M03.GetHashCode() * 131 ^ M13.GetHashCode() * 7 ^ M23.GetHashCode() * 17;
     }

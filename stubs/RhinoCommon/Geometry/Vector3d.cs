@@ -4,13 +4,11 @@ using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public partial struct Vector3d : IEquatable<Vector3d>
+    public partial struct Vector3d
     {
         public double X, Y, Z;
 
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Vector3d(Vector3d v) : this(v.X, v.Y, v.Z) { }
-        public Vector3d(Point3d p) : this(p.X, p.Y, p.Z) { }
 
         public static Vector3d Zero => new Vector3d(0, 0, 0);
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
@@ -39,7 +37,6 @@ namespace Rhino.Geometry
         }
 
         public bool Reverse() { X = -X; Y = -Y; Z = -Z; return true; }
-        public void Transform(Transform xform) => this = xform * this;
 
         // Answers 1 (parallel), -1 (antiparallel) or 0, within angleTolerance radians.
         public int IsParallelTo(Vector3d other, double angleTolerance = RhinoMath.DefaultAngleTolerance)
@@ -47,12 +44,6 @@ namespace Rhino.Geometry
             double a = VectorAngle(this, other);
             if (a == RhinoMath.UnsetValue) return 0;
             return a <= angleTolerance ? 1 : a >= Math.PI - angleTolerance ? -1 : 0;
-        }
-
-        public bool IsPerpendicularTo(Vector3d other, double angleTolerance = RhinoMath.DefaultAngleTolerance)
-        {
-            double a = VectorAngle(this, other);
-            return a != RhinoMath.UnsetValue && Math.Abs(a - Math.PI * 0.5) <= angleTolerance;
         }
 
         // Sets this to a unit vector perpendicular to v (for v along Z this is the X axis).
@@ -102,7 +93,6 @@ namespace Rhino.Geometry
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
         public static explicit operator Point3d(Vector3d v) => new Point3d(v.X, v.Y, v.Z);
 
-        public bool Equals(Vector3d v) => this == v;
         public override bool Equals(object obj) => obj is Vector3d v && this == v;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
