@@ -17,16 +17,9 @@ namespace NGonsCore
         // Box of the points in the plane's frame, grown by inflate on every side.
         public static Box GetBoundingBoxAligned(IEnumerable<Point3d> points, Plane plane, double inflate = 0)
         {
-            double[] lo = { double.MaxValue, double.MaxValue, double.MaxValue }, hi = { double.MinValue, double.MinValue, double.MinValue };
-            Vector3d[] axes = { plane.XAxis, plane.YAxis, plane.ZAxis };
-            foreach (Point3d p in points)
-                for (int k = 0; k < 3; k++)
-                {
-                    double d = (p - plane.Origin) * axes[k];
-                    lo[k] = Math.Min(lo[k], d);
-                    hi[k] = Math.Max(hi[k], d);
-                }
-            return new Box(plane, new Interval(lo[0] - inflate, hi[0] + inflate), new Interval(lo[1] - inflate, hi[1] + inflate), new Interval(lo[2] - inflate, hi[2] + inflate));
+            Box b = new Box(plane, points);
+            Interval Grow(Interval i) => new Interval(i.T0 - inflate, i.T1 + inflate);
+            return new Box(plane, Grow(b.X), Grow(b.Y), Grow(b.Z));
         }
 
         // Separating-axis test of two oriented boxes; boxes closer than tolerance count as colliding.

@@ -14,18 +14,15 @@ namespace NGonsCore
         {
             var faces = new List<Brep>();
             for (int s = 0; s < sections.Count - 1; s++)
-            {
-                Polyline a = sections[s], b = sections[s + 1];
-                for (int i = 0; i < Math.Min(a.Count, b.Count) - 1; i++)
+                foreach (Polyline face in new[] { sections[s], sections[s + 1] }.LoftTwoPolylines())
                 {
                     var c = new List<Point3d>();
-                    foreach (Point3d p in new[] { a[i], a[i + 1], b[i + 1], b[i] })
+                    foreach (Point3d p in face.Take(4))
                         if (!c.Any(q => q.DistanceTo(p) < Tol)) c.Add(p);
                     Brep f = c.Count == 4 ? Brep.CreateFromCornerPoints(c[0], c[1], c[2], c[3], Tol)
                         : c.Count == 3 ? Brep.CreateFromCornerPoints(c[0], c[1], c[2], Tol) : null;
                     if (f != null) faces.Add(f);
                 }
-            }
             Brep brep = Merge(Brep.JoinBreps(faces, Tol));
             if (!cap) return brep;
             return brep.CapPlanarHoles(Tol) ?? brep;

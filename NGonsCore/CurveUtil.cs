@@ -39,8 +39,8 @@ namespace NGonsCore
         // Moves the start back by 'from' and the end forward by 'to'; negative values shorten.
         public static Line ExtendLine(this Line line, double from, double to)
         {
-            Vector3d d = line.UnitTangent;
-            return new Line(line.From - d * from, line.To + d * to);
+            line.Extend(from, to);
+            return line;
         }
 
         // Flips the plane when needed so its normal points to the curve end nearer to t.
@@ -97,14 +97,8 @@ namespace NGonsCore
         }
 
         // The centre curve moved along the frames' X axes by the radius at each sample.
-        public static Curve CreateOffsetCurve(Curve curve, List<double> radii, List<Tuple<double, Plane>> frames, int samples, bool rebuild = false, int rebuildCount = 10)
-        {
-            return ToCurve(Params(curve, samples, rebuild, rebuildCount).Select(t =>
-            {
-                Plane p = curve.GetPlane(frames, t);
-                return p.Origin + p.XAxis * Radius(curve, radii, t);
-            }), rebuild);
-        }
+        public static Curve CreateOffsetCurve(Curve curve, List<double> radii, List<Tuple<double, Plane>> frames, int samples, bool rebuild = false, int rebuildCount = 10) =>
+            CreateOffsetCurve4(curve, radii, frames, samples, rebuild, rebuildCount)[0];
 
         // Four offsets by the radius: +X, +Y, -X, -Y of the frames.
         public static Curve[] CreateOffsetCurve4(Curve curve, List<double> radii, List<Tuple<double, Plane>> frames, int samples, bool rebuild = false, int rebuildCount = 10)

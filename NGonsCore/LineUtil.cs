@@ -29,7 +29,7 @@ namespace NGonsCore
             return new Line(a.PointAt(s), b.PointAt(t));
         }
 
-        static double Clamp(double t) => t < 0 ? 0 : t > 1 ? 1 : t;
+        static double Clamp(double t) => t.Constrain(0, 1);
 
         // Part of a that b covers when projected onto it; Unset when they do not overlap.
         public static Line LineLineOverlap(this Line a, Line b)
@@ -98,7 +98,7 @@ namespace NGonsCore
 
         public static Point3d Mid(this Line line) => line.PointAt(0.5);
 
-        public static Polyline ToP(this Line line) => new Polyline { line.From, line.To };
+        public static Polyline ToP(this Line line) => line.ToPolyline();
 
         // Plane at the start (or end) with its normal along the line.
         public static Plane ToPlane(this Line line, bool start = true)

@@ -5,10 +5,7 @@ namespace NGonsCore
 {
     public static class MathUtil
     {
-        public static double Constrain(this double value, double min, double max)
-        {
-            return value < min ? min : value > max ? max : value;
-        }
+        public static double Constrain(this double value, double min, double max) => Rhino.RhinoMath.Clamp(value, min, max);
 
         // Maps value from the range a0..a1 onto b0..b1.
         public static double RemapNumbers(double value, double a0, double a1, double b0, double b1)

@@ -15,7 +15,7 @@ namespace NGonsCore
             return Rhino.RhinoMath.ToDegrees(Math.Min(d, Math.PI - d));
         }
 
-        public static Line ToLine(this Vector3d v, Point3d p, double scale = 1) => new Line(p, p + v * scale);
+        public static Line ToLine(this Vector3d v, Point3d p, double scale = 1) => p.ToLine(v, scale);
 
         public static Line ToLine(this Point3d p, Vector3d v, double scale = 1) => new Line(p, p + v * scale);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Rhino.Geometry;
 using RhinoJoint2;
 using Xunit;
+using static Scenes;
 
 namespace RhinoJoint.Tests
 {
@@ -22,9 +23,6 @@ namespace RhinoJoint.Tests
             var circles = new List<List<Circle>> { Circles(P(0, 0), P(1000, 0), 3, 40), Circles(P(300, -500), P(300, 500), 3, 50) };
             return new ElementsFromCCX(axes, circles, 0, indices ?? new List<int>(), planes ?? new List<Plane>(), new List<Line>(), 10, 0.2, 300, jointPts ?? new List<Point3d>(), halfLap);
         }
-
-        static void Near(Point3d expected, Point3d actual, double tol = 1e-6) => Assert.True(expected.DistanceTo(actual) < tol, $"expected {expected}, got {actual}");
-        static void Near(Vector3d expected, Vector3d actual, double tol = 1e-6) => Assert.True((expected - actual).Length < tol, $"expected {expected}, got {actual}");
 
         static BoundingBox Box(Element e) => new BoundingBox(e.outlines[0].plines[0].Concat(e.outlines[1].plines[0]));
 

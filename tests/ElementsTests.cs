@@ -5,13 +5,11 @@ using System.Linq;
 using Rhino.Geometry;
 using RhinoJoint2;
 using Xunit;
+using static Scenes;
 
 [Collection("Console")]
 public class ElementsTests
 {
-    internal static void Near(Point3d a, Point3d b) => Assert.True(a.DistanceTo(b) < 1e-6, $"{a} != {b}");
-    internal static void Near(Vector3d a, Vector3d b) => Assert.True((a - b).Length < 1e-6, $"{a} != {b}");
-
     [Fact]
     public void ElementHasCapsSidesCentreAndBoxes()
     {

@@ -4,6 +4,7 @@ using System.Linq;
 using Rhino.Geometry;
 using RhinoJoint2;
 using Xunit;
+using static Scenes;
 
 public class ModelSearchTests
 {
@@ -25,9 +26,6 @@ public class ModelSearchTests
 
     static Tile Named(string name, int idOfGlobalJointList = -1) =>
         new Tile(name, new List<Cut>(), new List<Cut>()) { idOfGlobalJointList = idOfGlobalJointList };
-
-    static void Near(Point3d expected, Point3d actual, double tol = 1e-6) =>
-        Assert.True(expected.DistanceTo(actual) < tol, $"expected {expected}, got {actual}");
 
     static (Point3d min, Point3d max) Extent(IEnumerable<Point3d> pts) => (
         new Point3d(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),

@@ -34,7 +34,7 @@ public class ModelSolveTests
 
     static BoundingBox Box(Cut c) => new BoundingBox(c.plines.SelectMany(p => p));
 
-    static double AreaXY(Polyline p) => Math.Abs(Enumerable.Range(0, p.Count - 1).Sum(i => p[i].X * p[i + 1].Y - p[i + 1].X * p[i].Y)) / 2;
+    static double AreaXY(Polyline p) => Scenes.Area(p, q => q.X, q => q.Y);
 
     static Point3d Centre(Polyline p) => new Point3d(p.Take(p.Count - 1).Average(q => q.X), p.Take(p.Count - 1).Average(q => q.Y), p.Take(p.Count - 1).Average(q => q.Z));
 
@@ -43,9 +43,7 @@ public class ModelSolveTests
     [Fact]
     public void SideTop_TenonMortise_CutsTenonOnStandingPlateAndMortiseOnFlatOne()
     {
-        Tile t = TileModels.AB_TenonMortise();
-        t.tileParameters[2] = 1;
-        Model m = Solve(Scenes.Corner(), t);
+        Model m = Solve(Scenes.Corner(), Scenes.TenonMortise());
 
         Joint j = Assert.Single(m.joints);
         Assert.Equal(CollisionType.FaceFace, j.collisionType);

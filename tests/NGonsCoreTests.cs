@@ -37,7 +37,7 @@ public class NGonsCoreTests
         return a / 2;
     }
 
-    static void Near(Point3d expected, Point3d actual) => Assert.True(expected.DistanceTo(actual) < 1e-5, $"expected {expected}, got {actual}");
+    static void Near(Point3d expected, Point3d actual) => Scenes.Near(expected, actual, 1e-5);
 
     static void Same(Polyline expected, Polyline actual)
     {

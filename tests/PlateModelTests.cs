@@ -4,27 +4,18 @@ using System.Linq;
 using Rhino.Geometry;
 using RhinoJoint2;
 using Xunit;
+using static Scenes;
 
 public class PlateModelTests
 {
-    // Joints from the library's own search (scene plates share component 0, so components are not ignored).
     static PlateModel Solve(Elements elements, Tile searchTile, Tile tile, bool solve = true)
     {
-        var joints = new Joints();
-        foreach (Joint j in new Model(elements).GetNeighbours(new List<Tile> { searchTile }, false)) joints.Add(j);
-        var m = new PlateModel(elements, joints);
+        var m = new PlateModel(elements, Search(elements, searchTile));
         if (!solve) return m;
         m.precomputedTiles.Add("t", tile);
         m.SolveJoints();
         m.Merge();
         return m;
-    }
-
-    static Tile TenonMortise()
-    {
-        Tile t = TileModels.AB_TenonMortise();
-        t.tileParameters[2] = 1;
-        return t;
     }
 
     // Even-odd test in the XY projection.

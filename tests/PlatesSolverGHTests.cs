@@ -10,6 +10,7 @@ using NGonGh.RhinoJointGH;
 using Rhino.Geometry;
 using RhinoJoint2;
 using Xunit;
+using static Scenes;
 
 // Tests that swap Console.Out share this collection, so they never run at the same time.
 [Collection("Console")]
@@ -17,19 +18,7 @@ public class PlatesSolverGHTests
 {
     // Scenes.Corner ("0;0" flat, "0;1" standing on its end, both in group 0, so components are not ignored)
     // with one AB_TenonMortise joint: B's bottom side on A's top, x 0..10, y 0..50, z 10.
-    static Tile Tenon()
-    {
-        Tile t = TileModels.AB_TenonMortise();
-        t.tileParameters[2] = 1;
-        return t;
-    }
-
-    static PlateModel CornerModel()
-    {
-        var joints = new Joints();
-        foreach (Joint j in new Model(Scenes.Corner()).GetNeighbours(new List<Tile> { Tenon() }, false)) joints.Add(j);
-        return new PlateModel(Scenes.Corner(), joints);
-    }
+    static PlateModel CornerModel() => new PlateModel(Scenes.Corner(), Search(Scenes.Corner(), TenonMortise()));
 
     static PlatesSolverGH Solve(PlateModel model, bool gs, bool merge, params Tile[] tiles)
     {
@@ -51,7 +40,7 @@ public class PlatesSolverGHTests
     public void SolveGivesOutlinesCutsAtTheJointAndPreview()
     {
         PlateModel input = CornerModel();
-        PlatesSolverGH s = Solve(input, false, false, Tenon());
+        PlatesSolverGH s = Solve(input, false, false, TenonMortise());
 
         // The input stays unsolved; the output has the two plates and the group plate "0;99999".
         Assert.All(input.plates, kv => Assert.Empty(kv.Value.cuts));
@@ -87,13 +76,10 @@ public class PlatesSolverGHTests
         Assert.Equal(7, s.DrawPreview().Drawn.Count);
     }
 
-    static double Area(Polyline p, Func<Point3d, double> u, Func<Point3d, double> v) =>
-        Math.Abs(Enumerable.Range(0, p.Count - 1).Sum(i => u(p[i]) * v(p[i + 1]) - u(p[i + 1]) * v(p[i]))) / 2;
-
     [Fact]
     public void MergeWritesTenonIntoOutlineAndMortiseAsHole()
     {
-        PlatesSolverGH s = Solve(CornerModel(), false, true, Tenon());
+        PlatesSolverGH s = Solve(CornerModel(), false, true, TenonMortise());
         DataTree<Polyline> outlines = Tree(s, 1);
         double tenonArea = 100 / 3.0 * 0.998 * 10;
 
@@ -124,7 +110,7 @@ public class PlatesSolverGHTests
         Polyline hole1 = Scenes.Rect(new Point3d(50, 10, 10), new Vector3d(20, 0, 0), new Vector3d(0, 20, 0));
         var cTile = new Tile("C_Hole", new[] { new Cut(-1, hole, hole1) }, new Cut[0], 0);
 
-        PlatesSolverGH s = Solve(CornerModel(), true, false, Tenon(), cTile);
+        PlatesSolverGH s = Solve(CornerModel(), true, false, TenonMortise(), cTile);
         DataTree<Polyline> joints = Tree(s, 2);
         Assert.Equal(new[] { "{0}" }, Paths(joints));
         Assert.Equal(new[] { "{0}" }, Paths(s.GetOutput<DataTree<Brep>>(3)));
@@ -149,7 +135,7 @@ public class PlatesSolverGHTests
             {
                 var log = new StringWriter();
                 Console.SetOut(log);
-                PlatesSolverGH s = Solve(CornerModel(), false, false, Tenon(), bad);
+                PlatesSolverGH s = Solve(CornerModel(), false, false, TenonMortise(), bad);
                 Assert.Contains("Exception", log.ToString());
                 Assert.All(Enumerable.Range(0, 4), i => Assert.Null(s.GetOutput(i)));
             }
@@ -160,7 +146,7 @@ public class PlatesSolverGHTests
     [Fact]
     public void ContextMenuTogglesRecompute()
     {
-        PlatesSolverGH s = Solve(CornerModel(), false, false, Tenon());
+        PlatesSolverGH s = Solve(CornerModel(), false, false, TenonMortise());
         object before = s.GetOutput(0);
         ToolStripItemCollection items = s.BuildContextMenu().Items;
         Assert.Equal(new[] { "Display Area", "OutputPlanesAndOutlines", "Display Volume", "Display Joints" }, items.Cast<ToolStripItem>().Select(i => i.Text));

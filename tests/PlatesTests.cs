@@ -4,7 +4,7 @@ using Rhino.Geometry;
 using RhinoJoint2;
 using RhinoJointPlates;
 using Xunit;
-using static ElementsTests;
+using static Scenes;
 
 public class PlatesTests
 {

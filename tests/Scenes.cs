@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rhino.Geometry;
 using RhinoJoint2;
+using Xunit;
 
 // Small plate scenes shared by the tests; plates are keyed "0;<id>", the scenes' plates are 100 x 50 x 10.
 internal static class Scenes
@@ -25,4 +28,27 @@ internal static class Scenes
     internal static Elements Crossing() => new Elements(new List<Element> {
         Plate(0, Point3d.Origin, new Vector3d(100, 0, 0), new Vector3d(0, 50, 0), new Vector3d(0, 0, 10)),
         Plate(1, new Point3d(45, -25, -20), new Vector3d(0, 100, 0), new Vector3d(0, 0, 50), new Vector3d(10, 0, 0)) });
+
+    // The tenon-mortise tile with parameter 2 set to 1.
+    internal static Tile TenonMortise()
+    {
+        Tile t = TileModels.AB_TenonMortise();
+        t.tileParameters[2] = 1;
+        return t;
+    }
+
+    // The joints the library's own search finds (scene plates share component 0, so components are not ignored).
+    internal static Joints Search(Elements elements, Tile tile)
+    {
+        var joints = new Joints();
+        foreach (Joint j in new Model(elements).GetNeighbours(new List<Tile> { tile }, false)) joints.Add(j);
+        return joints;
+    }
+
+    internal static void Near(Point3d expected, Point3d actual, double tol = 1e-6) => Assert.True(expected.DistanceTo(actual) < tol, $"expected {expected}, got {actual}");
+    internal static void Near(Vector3d expected, Vector3d actual, double tol = 1e-6) => Assert.True((expected - actual).Length < tol, $"expected {expected}, got {actual}");
+
+    // Unsigned area of the closed polyline in the coordinates u, v.
+    internal static double Area(Polyline p, Func<Point3d, double> u, Func<Point3d, double> v) =>
+        Math.Abs(Enumerable.Range(0, p.Count - 1).Sum(i => u(p[i]) * v(p[i + 1]) - u(p[i + 1]) * v(p[i]))) / 2;
 }

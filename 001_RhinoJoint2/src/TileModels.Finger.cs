@@ -53,17 +53,17 @@ namespace RhinoJoint2
             w.Add(w[w.Count - 1] + Vector3d.YAxis * 0.001);
 
             // The region between the seam and x = far. Its last four points close the part beyond
-            // x = g (none when far = g), which lies wholly inside it.
-            Polyline Region(double g, double far, double z)
+            // x = g (none when far = g, out of plane), which lies wholly inside it.
+            Polyline Region(double g, double z)
             {
-                double y0 = w[0].Y, y1 = w[w.Count - 1].Y;
+                double y0 = w[0].Y, y1 = w[w.Count - 1].Y, far = inPlane ? g * 2 : g;
                 Polyline p = new Polyline { new Point3d(g, y0, z) };
                 p.AddRange(w.Select(q => new Point3d(q.X, q.Y, z)));
                 p.AddRange(new[] { new Point3d(g, y1, z), new Point3d(far, y1, z), new Point3d(far, y0, z), p[0] });
                 return p;
             }
             Cut Side(double g, bool add, double z) =>
-                new Cut(-1, Region(g, inPlane ? g * 2 : g, z), Region(g, inPlane ? g * 2 : g, -z), CutType.Mill, false, false, 0, false, add, true);
+                new Cut(-1, Region(g, z), Region(g, -z), CutType.Mill, false, false, 0, false, add, true);
 
             double m = Math.Abs(h);
             Cut[] male = { Side(m, false, -0.5), Side(-m, true, -0.5) }, female = { Side(-m, false, 0.5), Side(m, true, 0.5) };

@@ -39,10 +39,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public bool SetDataTree<T>(int index, DataTree<T> tree)
-        {
-            outputs[index].Value = tree;
-            return true;
-        }
+        public bool SetDataTree<T>(int index, DataTree<T> tree) => SetData(index, tree);
     }
 }

@@ -39,22 +39,11 @@ namespace Rhino.Geometry
             return v;
         }
 
-        public double GetLength()
-        {
-            double l = 0;
-            for (int i = 0; i < N; i++) l += P[i].DistanceTo(P[i + 1]);
-            return l;
-        }
+        public double GetLength() => new Polyline(P).Length;
 
         public bool ClosestPoint(Point3d testPoint, out double t)
         {
-            t = 0;
-            double best = double.MaxValue;
-            for (int i = 0; i < N; i++)
-            {
-                double d = Geo.ClosestOnSegment(testPoint, P[i], P[i + 1], out double s).DistanceToSquared(testPoint);
-                if (d < best) { best = d; t = i + s; }
-            }
+            t = new Polyline(P).ClosestParameter(testPoint);
             return P.Count > 1;
         }
 

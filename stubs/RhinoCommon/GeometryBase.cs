@@ -52,13 +52,6 @@ namespace Rhino.Geometry
             return ok;
         }
 
-        public static Point3d ClosestOnSegment(Point3d p, Point3d a, Point3d b, out double t)
-        {
-            Vector3d d = b - a;
-            t = d.SquareLength == 0 ? 0 : Math.Max(0, Math.Min(1, ((p - a) * d) / d.SquareLength));
-            return a + d * t;
-        }
-
         // Closest points of two segments (parameters s on p0-p1 and t on q0-q1, both in [0,1]).
         public static void SegmentSegment(Point3d p0, Point3d p1, Point3d q0, Point3d q1, out double s, out double t)
         {

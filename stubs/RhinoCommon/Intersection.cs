@@ -155,9 +155,7 @@ namespace Rhino.Geometry.Intersect
                 na.Unitize();
                 for (int j = 0; j < tb.Count; j++)
                 {
-                    BoundingBox bb = boxes[j];
-                    if (ba.Min.X > bb.Max.X + Geo.Tiny || bb.Min.X > ba.Max.X + Geo.Tiny || ba.Min.Y > bb.Max.Y + Geo.Tiny ||
-                        bb.Min.Y > ba.Max.Y + Geo.Tiny || ba.Min.Z > bb.Max.Z + Geo.Tiny || bb.Min.Z > ba.Max.Z + Geo.Tiny) continue;
+                    if (!ba.Overlaps(boxes[j], Geo.Tiny)) continue;
                     Point3d[] b = tb[j];
                     Vector3d nb = Vector3d.CrossProduct(b[1] - b[0], b[2] - b[0]);
                     nb.Unitize();

@@ -32,7 +32,7 @@ namespace Rhino.Geometry
             bool found = false;
             foreach (var (b, id) in items)
             {
-                if (b.Min.X > box.Max.X || box.Min.X > b.Max.X || b.Min.Y > box.Max.Y || box.Min.Y > b.Max.Y || b.Min.Z > box.Max.Z || box.Min.Z > b.Max.Z) continue;
+                if (!b.Overlaps(box, 0)) continue;
                 found = true;
                 var e = new RTreeEventArgs(id, tag);
                 callback(this, e);

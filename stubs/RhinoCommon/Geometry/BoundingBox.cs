@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): an axis-aligned box Min..Max.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Rhino.Geometry
 {
@@ -53,15 +54,17 @@ namespace Rhino.Geometry
             Max += d;
         }
 
+        // Touching, or apart by no more than tol, counts as overlapping.
+        internal bool Overlaps(BoundingBox b, double tol) =>
+            !(Min.X > b.Max.X + tol || b.Min.X > Max.X + tol || Min.Y > b.Max.Y + tol || b.Min.Y > Max.Y + tol || Min.Z > b.Max.Z + tol || b.Min.Z > Max.Z + tol);
+
         public bool Contains(Point3d p) => IsValid && p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
 
         // The box of the transformed corners.
         public bool Transform(Transform xform)
         {
             if (!IsValid) return false;
-            Point3d[] c = GetCorners();
-            for (int i = 0; i < c.Length; i++) c[i] = xform * c[i];
-            this = new BoundingBox(c);
+            this = new BoundingBox(GetCorners().Select(p => xform * p));
             return IsValid;
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): an oriented box, intervals X, Y, Z in a plane's frame.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Rhino.Geometry
 {
@@ -40,11 +41,9 @@ namespace Rhino.Geometry
         public bool Transform(Transform xform)
         {
             if (!IsValid) return false;
-            Point3d[] c = GetCorners();
-            for (int i = 0; i < c.Length; i++) c[i] = xform * c[i];
             Plane p = Plane;
             if (!p.Transform(xform)) return false;
-            this = new Box(p, c);
+            this = new Box(p, GetCorners().Select(q => xform * q));
             return IsValid;
         }
     }

@@ -59,9 +59,8 @@ namespace Rhino.Geometry
         {
             Vector3d d = UnitTangent;
             if (d.IsZero) return false;
-            Point3d a = From - d * distanceFrom, b = To + d * distanceTo;
-            From = a;
-            To = b;
+            From -= d * distanceFrom;
+            To += d * distanceTo;
             return true;
         }
 

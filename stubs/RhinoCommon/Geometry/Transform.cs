@@ -69,30 +69,23 @@ namespace Rhino.Geometry
 
         public static Transform Mirror(Plane mirrorPlane) => Mirror(mirrorPlane.Origin, mirrorPlane.ZAxis);
 
-        public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane)
+        public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane) => AlongNormal(pointOnMirrorPlane, normalToMirrorPlane, 2);
+
+        // I - k n n^T about c: k = 1 projects onto the plane, k = 2 mirrors in it.
+        private static Transform AlongNormal(Point3d c, Vector3d n, double k)
         {
-            Vector3d n = normalToMirrorPlane;
             if (!n.Unitize()) return Identity;
             Transform t = Identity;
             for (int i = 0; i < 3; i++)
                 for (int j = 0; j < 3; j++)
-                    t[i, j] -= 2 * n[i] * n[j];
-            return AboutPoint(t, pointOnMirrorPlane);
+                    t[i, j] -= k * n[i] * n[j];
+            return AboutPoint(t, c);
         }
 
         // Maps the frame of plane0 onto the frame of plane1.
         public static Transform PlaneToPlane(Plane plane0, Plane plane1) => Frame(plane1) * Frame(plane0).Inverse();
 
-        public static Transform PlanarProjection(Plane plane)
-        {
-            Vector3d n = plane.ZAxis;
-            if (!n.Unitize()) return Identity;
-            Transform t = Identity;
-            for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++)
-                    t[i, j] -= n[i] * n[j];
-            return AboutPoint(t, plane.Origin);
-        }
+        public static Transform PlanarProjection(Plane plane) => AlongNormal(plane.Origin, plane.ZAxis, 1);
 
         // (a * b) applies b first, then a.
         public static Transform Multiply(Transform a, Transform b)
