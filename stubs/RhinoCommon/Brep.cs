@@ -51,6 +51,13 @@ namespace Rhino.Geometry
         internal const double Weld = 1e-6;
         internal List<BrepFace> F = new List<BrepFace>();
 
+        public Brep() { }
+
+        public void Append(Brep other)
+        {
+            foreach (BrepFace f in other.F) F.Add(new BrepFace(this, f.R));
+        }
+
         internal Brep(IEnumerable<IEnumerable<Point3d>> rings)
         {
             foreach (var r in rings)
