@@ -73,6 +73,11 @@ public class ModelSolveTests
             Assert.True(a[1].All(p => Math.Abs(p.Z - 10 * i) < 1e-9));
             Near(44.91 * 10, AreaXY(a[1]));
         }
+
+        // Holes are copies of the cut: moving the merged model moves each hole once, with its cap.
+        m.elements.Transform(Transform.Translation(new Vector3d(0, 0, 100)));
+        for (int i = 0; i < 2; i++)
+            Assert.True(m.elements["0;0"].outlines[i].plines[1].All(p => Math.Abs(p.Z - 100 - 10 * i) < 1e-9));
     }
 
     [Fact]

@@ -997,19 +997,20 @@ namespace RhinoJoint2
                     if (ff.Value.cuts[i].CutOrHole)
                     {
                         // Cut polylines come in pairs, one per face. The pair is swapped when its
-                        // first polyline lies on the second face (tolerance 0.01).
+                        // first polyline lies on the second face (tolerance 0.01). Holes are added as
+                        // copies: shared with the cut, they would move twice in Transform.
                         for (int j = 0; j < ff.Value.cuts[i].plines.Count; j += 2)
                         {
                             if (Math.Abs(ff.Value.outlines[0].plane.DistanceTo(ff.Value.cuts[i].plines[j][0])) < 0.01)
                             {
-                                ff.Value.outlines[0].plines.Add(ff.Value.cuts[i].plines[j]);
-                                ff.Value.outlines[1].plines.Add(ff.Value.cuts[i].plines[j + 1]);
+                                ff.Value.outlines[0].plines.Add(ff.Value.cuts[i].plines[j].Duplicate());
+                                ff.Value.outlines[1].plines.Add(ff.Value.cuts[i].plines[j + 1].Duplicate());
                             }
 
                             else if (Math.Abs(ff.Value.outlines[0].plane.DistanceTo(ff.Value.cuts[i].plines[j + 1][0])) < 0.01)
                             {
-                                ff.Value.outlines[1].plines.Add(ff.Value.cuts[i].plines[j]);
-                                ff.Value.outlines[0].plines.Add(ff.Value.cuts[i].plines[j + 1]);
+                                ff.Value.outlines[1].plines.Add(ff.Value.cuts[i].plines[j].Duplicate());
+                                ff.Value.outlines[0].plines.Add(ff.Value.cuts[i].plines[j + 1].Duplicate());
                             }
                         }
                     }
