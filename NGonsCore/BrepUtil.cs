@@ -69,6 +69,7 @@ namespace NGonsCore
 
         public static Brep XForm(this Brep brep, Transform xform)
         {
+            if (brep == null) return null;
             Brep b = brep.DuplicateBrep();
             b.Transform(xform);
             return b;

@@ -56,10 +56,11 @@ namespace NGonsCore
             return line.PointAt(((plane.Origin - line.From) * plane.ZAxis) / den);
         }
 
+        // Flipped: the normals point opposite ways, as two touching outward faces do; else the same way.
         public static bool IsCoplanar(Plane a, Plane b, bool flipped = true, double tolerance = 0.001)
         {
             double dot = a.ZAxis * b.ZAxis;
-            if (!(dot > 1 - tolerance || (flipped && dot < -1 + tolerance))) return false;
+            if (!(flipped ? dot < -1 + tolerance : dot > 1 - tolerance)) return false;
             return Math.Abs(a.DistanceTo(b.Origin)) < tolerance && Math.Abs(b.DistanceTo(a.Origin)) < tolerance;
         }
 

@@ -17,10 +17,10 @@ namespace RhinoJoint.Tests
             Enumerable.Range(0, n).Select(i => new Circle(new Plane(a + (b - a) * (i / (n - 1.0)), b - a), r)).ToList();
 
         // Beam 0 along X (0..1000, radius 40) crossed at x = 300 by beam 1 along Y (-500..500, radius 50).
-        static ElementsFromCCX Crossing(bool halfLap = false, List<Point3d> jointPts = null, List<int> indices = null, List<Plane> planes = null)
+        static ElementsFromCCX Crossing(bool halfLap = false, List<Point3d> jointPts = null, List<int> indices = null, List<Plane> planes = null, List<Circle> circles1 = null)
         {
             var axes = new List<Curve> { new Line(P(0, 0), P(1000, 0)).ToNurbsCurve(), new Line(P(300, -500), P(300, 500)).ToNurbsCurve() };
-            var circles = new List<List<Circle>> { Circles(P(0, 0), P(1000, 0), 3, 40), Circles(P(300, -500), P(300, 500), 3, 50) };
+            var circles = new List<List<Circle>> { Circles(P(0, 0), P(1000, 0), 3, 40), circles1 ?? Circles(P(300, -500), P(300, 500), 3, 50) };
             return new ElementsFromCCX(axes, circles, 0, indices ?? new List<int>(), planes ?? new List<Plane>(), new List<Line>(), 10, 0.2, 300, jointPts ?? new List<Point3d>(), halfLap);
         }
 
@@ -39,6 +39,10 @@ namespace RhinoJoint.Tests
             BoundingBox m = Box(male), f = Box(female);
             Near(P(350, -40, -40), m.Min); Near(P(900, 40, 40), m.Max);
             Near(P(250, -300, -50), f.Min); Near(P(350, 300, 50), f.Max);
+            // Every circle gives its radius: beam 1 with circles 30, 45, 60 is 2 x 45 thick where beam 0 crosses its middle.
+            var graded = Circles(P(300, -500), P(300, 500), 3, 30).Select((c, i) => new Circle(c.Plane, 30 + 15 * i)).ToList();
+            BoundingBox g = Box(Crossing(circles1: graded).elements["1;1"]);
+            Assert.Equal(90, g.Max.Z - g.Min.Z, 6);
             Assert.True(female.outlines[0].plines[0].All(p => Math.Abs(p.X - 350) < 1e-9));
             Assert.True(male.beamOrPlate && female.beamOrPlate);
             // Only the male box's end segment, on the female face, carries the box axis.

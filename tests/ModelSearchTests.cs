@@ -72,6 +72,11 @@ public class ModelSearchTests
         Assert.Empty(Types(crossing, Named("AB")));
         // Several tiles add their types; AA with AB on the corner still gives the one FaceFace joint.
         Assert.Equal(new[] { CollisionType.FaceFace }, Types(corner, Named("AA"), Named("AB")));
+        // Two upright 80 x 8 x 30 plates crossing (both z 0..30): their bottoms, and their tops, overlap
+        // but point the same way, so they give no FaceFace joint, only the PlaneFace one.
+        var eggCrate = new Elements(new List<Element> {
+            Scenes.Plate(0, new Point3d(-40, -4, 0), 80 * X, 30 * Z, 8 * Y), Scenes.Plate(1, new Point3d(-4, -40, 0), 80 * Y, 30 * Z, 8 * X) });
+        Assert.Equal(new[] { CollisionType.PlaneFace }, Types(eggCrate, Named("AA"), Named("AB")));
     }
 
     [Fact]
@@ -146,8 +151,10 @@ public class ModelSearchTests
         Joint only = Assert.Single(new Model(Three()).GetNeighbours(tiles, false, new List<Tuple<int, int>> { Tuple.Create(0, 2) }));
         Assert.Equal("0;2", only.f0);
 
-        // Valence 0-1 with 0-2 (fIDs): both lines are cut to the common span y 11.5..38.5 (the shorter line).
-        List<Joint> js = new Model(Three()).GetNeighbours(tiles, false, null, new List<List<int>> { new List<int> { 0, 1, 0, 2 } });
+        // Pairs given both ways give one joint each. Valence 0-1 with 0-2 (fIDs): both lines are cut to the
+        // common span y 11.5..38.5 (the shorter line).
+        var bothWays = new List<Tuple<int, int>> { Tuple.Create(0, 1), Tuple.Create(1, 0), Tuple.Create(0, 2), Tuple.Create(2, 0) };
+        List<Joint> js = new Model(Three()).GetNeighbours(tiles, false, bothWays, new List<List<int>> { new List<int> { 0, 1, 0, 2 } });
         Assert.Equal(2, js.Count);
         foreach (Joint j in js)
         {

@@ -213,7 +213,7 @@ public class NGonsCoreTests
     }
 
     [Fact]
-    public void NeighbourSearch_AlignedBoxesCollideWithinTolerance_AndFacesAreCoplanarEitherWay()
+    public void NeighbourSearch_AlignedBoxesCollideWithinTolerance_AndCoplanarFacesFaceOppositeWays()
     {
         Polyline cap = Rect(Tilt, 0, 0, 10, 10);
         Box aligned = BoundingBoxUtil.GetBoundingBoxAligned(cap.Concat(cap.Translate(2 * Tilt.ZAxis)), Tilt, 0.01);
@@ -233,11 +233,12 @@ public class NGonsCoreTests
             new Box(new Plane(new Point3d(2 * Math.Sqrt(2) + gap, 0, 0), new Vector3d(1, 0, 1), Vector3d.YAxis), r, new Interval(-5, 5), r), 0.001);
         Assert.Equal(new[] { false, true, true }, new[] { EdgeToEdge(0.1), EdgeToEdge(-0.1), EdgeToEdge(0.0005) });
 
-        // A plate side lying on another plate's top face, normals opposite (SearchFaceFace's case).
+        // A plate side lying on another plate's top face, normals opposite (SearchFaceFace's case): flipped
+        // asks for opposite normals, so faces pointing the same way are not coplanar then.
         var face = new Plane(new Point3d(0, 0, 10), Vector3d.ZAxis);
         var side = new Plane(new Point3d(5, 25, 10), -Vector3d.ZAxis);
         Assert.True(PlaneUtil.IsCoplanar(face, side, true, 0.001));
-        Assert.True(PlaneUtil.IsCoplanar(face, new Plane(new Point3d(40, -3, 10), Vector3d.ZAxis), true, 0.001));
+        Assert.False(PlaneUtil.IsCoplanar(face, new Plane(new Point3d(40, -3, 10), Vector3d.ZAxis), true, 0.001));
         Assert.False(PlaneUtil.IsCoplanar(face, side, false, 0.001));
         Assert.False(PlaneUtil.IsCoplanar(face, new Plane(new Point3d(5, 25, 10.01), -Vector3d.ZAxis), true, 0.001));
         Assert.False(PlaneUtil.IsCoplanar(face, new Plane(new Point3d(5, 25, 10), new Vector3d(0.1, 0, -1)), true, 0.001));

@@ -50,7 +50,7 @@ public class PlateModelTests
         Assert.True(male.id == j.e0 && !male.CutOrHole && female.id == j.e1 && female.CutOrHole);
 
         // The standing plate's face outlines take in the tenon: down from z = 10 through the flat plate to z = 0,
-        // along 2/3 of the 50 long joint (a third trimmed for one tenon).
+        // along the middle third of the 50 long joint (a third trimmed at each end for one tenon).
         for (int i = 0; i < 2; i++)
         {
             Polyline o = standing.outlines[i].plines[0];
@@ -60,7 +60,7 @@ public class PlateModelTests
             Assert.All(tenon, p => Assert.Equal(0, p.Z, 6));
             Assert.All(o, p => Assert.Equal(i == 0 ? 0 : 10, p.X, 6));
             Interval y = Range(tenon, p => p.Y);
-            Assert.Equal(0, y.T0, 1);
+            Assert.Equal(50 / 3.0, y.T0, 1);
             Assert.Equal(100 / 3.0, y.T1, 1);
         }
 

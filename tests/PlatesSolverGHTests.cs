@@ -53,7 +53,7 @@ public class PlatesSolverGHTests
         Assert.Equal(new[] { "{0;0}", "{0;1}" }, Paths(joints));
         Assert.Equal(new[] { "{0;0}", "{0;1}" }, Paths(s.GetOutput<DataTree<Brep>>(3)));
 
-        // The joint line (50 long) loses its first third; the tenon band keeps 0.001 margins: y 0.0333..33.3,
+        // The joint line (50 long) loses a third at each end; the tenon band keeps 0.001 margins: y 16.683..33.317,
         // through A (z 0..10) and across B's thickness (x 0..10). Mortise rectangles on A's caps, tenon sides on B's.
         List<Polyline> mortise = joints.Branch(new GH_Path(0, 0)), tenon = joints.Branch(new GH_Path(0, 1));
         Assert.Equal(new[] { 0.0, 10.0 }, mortise.Select(p => Math.Round(p[0].Z, 9)).OrderBy(z => z));
@@ -62,8 +62,8 @@ public class PlatesSolverGHTests
         {
             Assert.Equal(0, Min(ps, p => p.X), 6);
             Assert.Equal(10, Max(ps, p => p.X), 6);
-            Assert.Equal(100 / 3.0 * 0.001, Min(ps, p => p.Y), 6);
-            Assert.Equal(100 / 3.0 * 0.999, Max(ps, p => p.Y), 6);
+            Assert.Equal(50 / 3.0 * 1.001, Min(ps, p => p.Y), 6);
+            Assert.Equal(50 / 3.0 * 1.999, Max(ps, p => p.Y), 6);
             Assert.Equal(0, Min(ps, p => p.Z), 6);
             Assert.Equal(10, Max(ps, p => p.Z), 6);
         }
@@ -81,7 +81,7 @@ public class PlatesSolverGHTests
     {
         PlatesSolverGH s = Solve(CornerModel(), false, true, TenonMortise());
         DataTree<Polyline> outlines = Tree(s, 1);
-        double tenonArea = 100 / 3.0 * 0.998 * 10;
+        double tenonArea = 50 / 3.0 * 0.998 * 10;
 
         // B's caps (x = 0 and 10, 50 x 100) gain the tenon tab reaching down to z = 0.
         foreach (int side in new[] { 0, 1 })

@@ -147,6 +147,12 @@ public class TileModelsTests
         Assert.Equal((2 * 6 + 9, 2 * 5 + 9), (fin.Count, fout.Count));
         Assert.Equal((0, 0), (fin[2].X, fin[fin.Count - 6].X));
 
+        // AA_CrossLap's volume mode 2 at angle 0: the three-point corner faces are degenerate, so its
+        // volume is joined from the faces that exist and capped into a closed solid.
+        Tile lap = TileModels.AA_CrossLap(0, 2);
+        Assert.Equal((9, 9, 1, 1), (lap.M.Length, lap.F.Length, lap.MVol.Length, lap.FVol.Length));
+        Assert.Equal((8, true), (lap.MVol[0].Faces.Count, lap.MVol[0].IsSolid));
+
         // RebuildTile knows BB_Surface only.
         Assert.Null(TileModels.RebuildTile(TileModels.BB_Finger()));
     }

@@ -66,8 +66,7 @@ namespace RhinoJoint2
                 int index = indices.Count == n ? indices[i] : i;
                 var radiuses = new List<double>();
                 var planes = new List<Plane>();
-                // The last circle is skipped, so a beam with k circles gets k-1 radii and planes.
-                for (int j = 0; j < C_[i].Count() - 1; j++)
+                for (int j = 0; j < C_[i].Count(); j++)
                 {
                     radiuses.Add(C_[i][j].Radius);
                     planes.Add(C_[i][j].Plane);

@@ -424,7 +424,7 @@ namespace RhinoJoint2
                     l = j;
                     var pairA = xfID >= yfID ? new List<int> { yfID, l, xfID, k } : new List<int> { xfID, k, yfID, l };
              
-                    if (CollisionPairsFE.Contains(pairA)) continue;
+                    if (CollisionPairsFE.Any(p => p.SequenceEqual(pairA))) continue;
              
                     // Uses the active document tolerance, so a document must be open.
                     if (!NGonsCore.PlaneUtil.IsCoplanar(x.outlines[i].plane, y.outlines[j].plane, true, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)) continue;

@@ -270,7 +270,7 @@ namespace RhinoJoint2
 
                 // read the joint spacing settings from the tile
                 double joinDistance = 0;
-                // With no AB tile setting, a third of the joint length is trimmed from the start.
+                // With no AB tile setting, a third of the joint length is trimmed from each end.
                 double xform = 0.3333333333333333;
                 double noxform = 1; 
                 foreach (Tile jTile in j.tiles)
@@ -309,14 +309,14 @@ namespace RhinoJoint2
                     xform = 1.0 / (1 + 2 * (int)joinDistance);
                 }
 
-                // Only the start of the line is shortened, by length times xform times noxform.
+                // Both ends of the line are shortened, each by length times xform times noxform.
                 // For example, a length of 90 with xform 1/3 and noxform 1 gives 30. Otherwise
                 // both ends are trimmed by 1 percent.
                 if (plates[j.f0].beamOrPlate == false && plates[j.f0].beamOrPlate == false)
                 {
                     jointAreaPlanar = CurveUtil.ExtendLine(jointAreaPlanar,
                          - jointAreaPlanar.Length * xform * noxform, // constrain by defaaults
-                         - jointAreaPlanar.Length * 0);
+                         - jointAreaPlanar.Length * xform * noxform);
                 }
                 else
                 {
