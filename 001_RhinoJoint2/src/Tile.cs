@@ -64,58 +64,88 @@ namespace RhinoJoint2
         /// </summary>
         public void TransformChangeBasis(List<Polyline> jointVolume, int fromLocalToGlobal = 1)
         {
-            Polyline a = jointVolume[0], b = jointVolume[1];
-            // Indexed by corner bits: 1 = +x, 2 = +y, 4 = +z.
-            Point3d[] c = { a[0], a[1], b[0], b[1], a[3], a[2], b[3], b[2] };
-            Func<Point3d, Point3d> map = p => Trilinear(c, p);
-            if (fromLocalToGlobal == 0) map = p => Untrilinear(c, p);
+            Polyline side0 = jointVolume[0];
+            Polyline side1 = jointVolume[1];
 
-            foreach (Polyline p in Plines)
-                for (int i = 0; i < p.Count; i++) p[i] = map(p[i]);
+            // The volume's corners numbered by their place in the unit box (not TileModels.Box's order):
+            // 0 (-x -y -z), 1 (+x -y -z), 2 (-x +y -z), 3 (+x +y -z),
+            // 4 (-x -y +z), 5 (+x -y +z), 6 (-x +y +z), 7 (+x +y +z).
+            Point3d[] corners = { side0[0], side0[1], side1[0], side1[1], side0[3], side0[2], side1[3], side1[2] };
 
-            Vector3d[] ax = new Vector3d[3];
-            Point3d o = Point3d.Origin;
-            for (int i = 0; i < 8; i++)
+            foreach (Polyline pline in Plines)
             {
-                o += c[i] / 8;
-                for (int k = 0; k < 3; k++)
-                    if ((i >> k & 1) == 0) ax[k] += (c[i | 1 << k] - c[i]) / 4;
+                for (int i = 0; i < pline.Count; i++)
+                {
+                    if (fromLocalToGlobal == 0) pline[i] = Untrilinear(corners, pline[i]);
+                    else pline[i] = Trilinear(corners, pline[i]);
+                }
             }
-            Transform t = Rhino.Geometry.Transform.Identity;
-            for (int r = 0; r < 3; r++)
+
+            // The affine fit: the centre of the corners and the mean of the four edges along each axis.
+            Point3d centre = Point3d.Origin;
+            for (int i = 0; i < 8; i++) centre += corners[i] / 8;
+
+            Vector3d xAxis = (corners[1] - corners[0]) / 4 + (corners[3] - corners[2]) / 4 + (corners[5] - corners[4]) / 4 + (corners[7] - corners[6]) / 4;
+            Vector3d yAxis = (corners[2] - corners[0]) / 4 + (corners[3] - corners[1]) / 4 + (corners[6] - corners[4]) / 4 + (corners[7] - corners[5]) / 4;
+            Vector3d zAxis = (corners[4] - corners[0]) / 4 + (corners[5] - corners[1]) / 4 + (corners[6] - corners[2]) / 4 + (corners[7] - corners[3]) / 4;
+
+            Transform affine = Rhino.Geometry.Transform.Identity;
+            for (int row = 0; row < 3; row++)
             {
-                for (int k = 0; k < 3; k++) t[r, k] = ax[k][r];
-                t[r, 3] = o[r];
+                affine[row, 0] = xAxis[row];
+                affine[row, 1] = yAxis[row];
+                affine[row, 2] = zAxis[row];
+                affine[row, 3] = centre[row];
             }
-            if (fromLocalToGlobal == 0 && t.TryGetInverse(out Transform inverse)) t = inverse;
-            foreach (Brep v in Volumes) v.Transform(t);
+            if (fromLocalToGlobal == 0 && affine.TryGetInverse(out Transform inverse)) affine = inverse;
+
+            foreach (Brep volume in Volumes) volume.Transform(affine);
         }
 
-        static Point3d Trilinear(Point3d[] c, Point3d p)
+        /// <summary>
+        /// The box point, -0.5 to 0.5 on each axis, blended from the eight corners by its
+        /// coordinates.
+        /// </summary>
+        static Point3d Trilinear(Point3d[] corners, Point3d boxPt)
         {
-            double[] u = { p.X + 0.5, p.Y + 0.5, p.Z + 0.5 };
-            Point3d r = Point3d.Origin;
-            for (int i = 0; i < 8; i++)
-            {
-                double w = 1;
-                for (int k = 0; k < 3; k++) w *= (i >> k & 1) == 1 ? u[k] : 1 - u[k];
-                r += c[i] * w;
-            }
-            return r;
+            double u = boxPt.X + 0.5;
+            double v = boxPt.Y + 0.5;
+            double w = boxPt.Z + 0.5;
+
+            Point3d pt = Point3d.Origin;
+            pt += corners[0] * ((1 - u) * (1 - v) * (1 - w));
+            pt += corners[1] * (u * (1 - v) * (1 - w));
+            pt += corners[2] * ((1 - u) * v * (1 - w));
+            pt += corners[3] * (u * v * (1 - w));
+            pt += corners[4] * ((1 - u) * (1 - v) * w);
+            pt += corners[5] * (u * (1 - v) * w);
+            pt += corners[6] * ((1 - u) * v * w);
+            pt += corners[7] * (u * v * w);
+            return pt;
         }
 
-        // Newton steps; the map is linear along each axis, so unit differences are its exact derivatives.
-        static Point3d Untrilinear(Point3d[] c, Point3d p)
+        /// <summary>
+        /// The box point that Trilinear maps onto pt, found by ten Newton steps. The map is linear
+        /// along each axis, so its differences over one unit are its exact derivatives; each step
+        /// solves for the offset by Cramer's rule.
+        /// </summary>
+        static Point3d Untrilinear(Point3d[] corners, Point3d pt)
         {
-            Point3d q = Point3d.Origin;
-            for (int n = 0; n < 10; n++)
+            Point3d boxPt = Point3d.Origin;
+            for (int step = 0; step < 10; step++)
             {
-                Point3d m = Trilinear(c, q);
-                Vector3d x = Trilinear(c, q + Vector3d.XAxis) - m, y = Trilinear(c, q + Vector3d.YAxis) - m, z = Trilinear(c, q + Vector3d.ZAxis) - m, r = p - m;
-                Vector3d yz = Vector3d.CrossProduct(y, z);
-                q += new Vector3d(r * yz, x * Vector3d.CrossProduct(r, z), x * Vector3d.CrossProduct(y, r)) / (x * yz);
+                Point3d mappedPt = Trilinear(corners, boxPt);
+                Vector3d dx = Trilinear(corners, boxPt + Vector3d.XAxis) - mappedPt;
+                Vector3d dy = Trilinear(corners, boxPt + Vector3d.YAxis) - mappedPt;
+                Vector3d dz = Trilinear(corners, boxPt + Vector3d.ZAxis) - mappedPt;
+                Vector3d residual = pt - mappedPt;
+
+                Vector3d dyCrossDz = Vector3d.CrossProduct(dy, dz);
+                double determinant = dx * dyCrossDz;
+                Vector3d offset = new Vector3d(residual * dyCrossDz, dx * Vector3d.CrossProduct(residual, dz), dx * Vector3d.CrossProduct(dy, residual));
+                boxPt += offset / determinant;
             }
-            return q;
+            return boxPt;
         }
 
         /// <summary>

@@ -28,51 +28,97 @@ namespace RhinoJoint2
         /// </summary>
         public static Tile BB_Finger(int type = 1, int divisions = 6, bool inPlane = true, bool miter = false, double depth = 0, double dovetail = 0)
         {
-            int n = Math.Max(divisions, 1);
-            n += inPlane ? n % 2 : n % 2 - 1;
-            double h = (0.5 + depth) * (type % 2 == 0 ? -1 : 1), s = dovetail * 0.5 / n;
+            int fingerCount = Math.Max(divisions, 1);
+            if (inPlane) fingerCount += fingerCount % 2;
+            else fingerCount += fingerCount % 2 - 1;
+
+            // The finger tips lie at x = tipX and x = -tipX.
+            double tipX = 0.5 + depth;
+            if (type % 2 == 0) tipX = -tipX;
+            double dovetailShift = dovetail * 0.5 / fingerCount;
 
             // Each step crosses the seam at y, the tip sides of the two fingers it parts pulled
-            // apart by s.
-            List<Point3d> w = new List<Point3d>();
-            for (int i = 0; i <= n; i++)
+            // apart by dovetailShift.
+            List<Point3d> seam = new List<Point3d>();
+            for (int i = 0; i <= fingerCount; i++)
             {
-                double y = -0.5 + (double)i / n, d = i % 2 == 0 ? s : -s;
-                Point3d a = new Point3d(h, y + d, 0), b = new Point3d(-h, y - d, 0);
-                w.AddRange(i % 2 == 0 ? new[] { a, b } : new[] { b, a });
+                double y = -0.5 + (double)i / fingerCount;
+                double shift = i % 2 == 0 ? dovetailShift : -dovetailShift;
+                Point3d tipPt = new Point3d(tipX, y + shift, 0);
+                Point3d oppositePt = new Point3d(-tipX, y - shift, 0);
+
+                if (i % 2 == 0)
+                {
+                    seam.Add(tipPt);
+                    seam.Add(oppositePt);
+                }
+                else
+                {
+                    seam.Add(oppositePt);
+                    seam.Add(tipPt);
+                }
             }
 
-            int l = w.Count - 1;
+            // In plane the end steps stop halfway, at x = 0; a miter pulls them to 0.001 from the
+            // next seam point.
+            int last = seam.Count - 1;
             if (inPlane || miter)
             {
-                double t0 = inPlane ? 0.5 : 0.001 / w[0].DistanceTo(w[1]), t1 = inPlane ? 0.5 : 0.001 / w[l].DistanceTo(w[l - 1]);
-                w[0] = w[1] + (w[0] - w[1]) * t0;
-                w[l] = w[l - 1] + (w[l] - w[l - 1]) * t1;
+                double startT = inPlane ? 0.5 : 0.001 / seam[0].DistanceTo(seam[1]);
+                double endT = inPlane ? 0.5 : 0.001 / seam[last].DistanceTo(seam[last - 1]);
+                seam[0] = new Line(seam[1], seam[0]).PointAt(startT);
+                seam[last] = new Line(seam[last - 1], seam[last]).PointAt(endT);
             }
-            w.Insert(0, w[0] - Vector3d.YAxis * 0.001);
-            w.Add(w[w.Count - 1] + Vector3d.YAxis * 0.001);
+            seam.Insert(0, seam[0] - Vector3d.YAxis * 0.001);
+            seam.Add(seam[seam.Count - 1] + Vector3d.YAxis * 0.001);
 
-            // The region between the seam and x = far. Its last four points close the part beyond
-            // x = g (none when far = g, out of plane), which lies wholly inside it.
-            Polyline Region(double g, double z)
-            {
-                double y0 = w[0].Y, y1 = w[w.Count - 1].Y, far = inPlane ? g * 2 : g;
-                Polyline p = new Polyline { new Point3d(g, y0, z) };
-                p.AddRange(w.Select(q => new Point3d(q.X, q.Y, z)));
-                p.AddRange(new[] { new Point3d(g, y1, z), new Point3d(far, y1, z), new Point3d(far, y0, z), p[0] });
-                return p;
-            }
-            Cut Side(double g, bool add, double z) =>
-                new Cut(-1, Region(g, z), Region(g, -z), CutType.Mill, false, false, 0, false, add, true);
+            double seamX = Math.Abs(tipX);
 
-            double m = Math.Abs(h);
-            Cut[] male = { Side(m, false, -0.5), Side(-m, true, -0.5) }, female = { Side(-m, false, 0.5), Side(m, true, 0.5) };
-            return new Tile(inPlane ? "BB_Finger_In" : "BB_Finger_Out", male, female, -1,
-                new double[] { type, divisions, inPlane ? 1 : 0, miter ? 1 : 0, depth, dovetail, 0, 0, 0, 0 })
-            {
-                MVol = new[] { BrepUtil.Loft(male[0][0], male[0][1], true) },
-                FVol = new[] { BrepUtil.Loft(female[0][0], female[0][1], true) }
-            };
+            List<Cut> MCuts = new List<Cut>();
+            MCuts.Add(FingerCut(seam, seamX, false, -0.5, inPlane));
+            MCuts.Add(FingerCut(seam, -seamX, true, -0.5, inPlane));
+
+            List<Cut> FCuts = new List<Cut>();
+            FCuts.Add(FingerCut(seam, -seamX, false, 0.5, inPlane));
+            FCuts.Add(FingerCut(seam, seamX, true, 0.5, inPlane));
+
+            double[] parameters = { type, divisions, inPlane ? 1 : 0, miter ? 1 : 0, depth, dovetail, 0, 0, 0, 0 };
+            Tile tile = new Tile(inPlane ? "BB_Finger_In" : "BB_Finger_Out", MCuts, FCuts, -1, parameters);
+            tile.MVol = new Brep[] { BrepUtil.Loft(MCuts[0][0], MCuts[0][1], true) };
+            tile.FVol = new Brep[] { BrepUtil.Loft(FCuts[0][0], FCuts[0][1], true) };
+            return tile;
+        }
+
+        /// <summary>
+        /// A merged mill cut of the finger region on the faces z and -z; add takes the region in,
+        /// otherwise it is taken out.
+        /// </summary>
+        static Cut FingerCut(List<Point3d> seam, double sideX, bool add, double z, bool inPlane)
+        {
+            Polyline region0 = FingerRegion(seam, sideX, z, inPlane);
+            Polyline region1 = FingerRegion(seam, sideX, -z, inPlane);
+            return new Cut(-1, region0, region1, CutType.Mill, false, false, 0, false, add, true);
+        }
+
+        /// <summary>
+        /// The region between the seam and x = farX on the plane at z. Its last four points close
+        /// the part beyond x = sideX (none when farX = sideX, out of plane), which lies wholly
+        /// inside it.
+        /// </summary>
+        static Polyline FingerRegion(List<Point3d> seam, double sideX, double z, bool inPlane)
+        {
+            double startY = seam[0].Y;
+            double endY = seam[seam.Count - 1].Y;
+            double farX = inPlane ? sideX * 2 : sideX;
+
+            Polyline region = new Polyline();
+            region.Add(new Point3d(sideX, startY, z));
+            foreach (Point3d seamPt in seam) region.Add(new Point3d(seamPt.X, seamPt.Y, z));
+            region.Add(new Point3d(sideX, endY, z));
+            region.Add(new Point3d(farX, endY, z));
+            region.Add(new Point3d(farX, startY, z));
+            region.Add(region[0]);
+            return region;
         }
     }
 }
