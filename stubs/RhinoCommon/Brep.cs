@@ -304,7 +304,7 @@ namespace Rhino.Geometry
 
 namespace Rhino.Geometry.Collections
 {
-    public partial class BrepFaceList : IEnumerable<BrepFace>
+    public partial class BrepFaceList
     {
         readonly Brep brep;
         internal BrepFaceList(Brep b) { brep = b; }
@@ -312,8 +312,6 @@ namespace Rhino.Geometry.Collections
         public int Count => brep.F.Count;
         public BrepFace this[int index] => brep.F[index];
         public void RemoveAt(int index) => brep.F.RemoveAt(index);
-        public IEnumerator<BrepFace> GetEnumerator() => brep.F.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => brep.F.GetEnumerator();
     }
 
     public partial class BrepSurfaceList

@@ -11,15 +11,13 @@ namespace Rhino.Geometry.Intersect
         public double ParameterA { get; internal set; }
     }
 
-    public partial class CurveIntersections : IEnumerable<IntersectionEvent>
+    public partial class CurveIntersections
     {
         readonly List<IntersectionEvent> events;
         internal CurveIntersections(List<IntersectionEvent> e) { events = e; }
 
         public int Count => events.Count;
         public IntersectionEvent this[int index] => events[index];
-        public IEnumerator<IntersectionEvent> GetEnumerator() => events.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => events.GetEnumerator();
     }
 
     public static partial class Intersection

@@ -10,7 +10,6 @@ namespace Rhino.Geometry
 
         public int Id { get; }
         public object Tag { get; set; }
-        public bool Cancel { get; set; }
     }
 
     public partial class RTree
@@ -37,7 +36,6 @@ namespace Rhino.Geometry
                 var e = new RTreeEventArgs(id, tag);
                 callback(this, e);
                 tag = e.Tag;
-                if (e.Cancel) break;
             }
             return found;
         }

@@ -1,6 +1,5 @@
 // Stand-in for the CAD host's SDK (RhinoCommon): the command line, one active document and its object table.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
@@ -17,7 +16,7 @@ namespace Rhino
     {
         public static RhinoDoc ActiveDoc { get; } = new RhinoDoc();
 
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public double ModelAbsoluteTolerance { get; } = 0.001;
         public ObjectTable Objects { get; } = new ObjectTable();
     }
 }
@@ -25,7 +24,7 @@ namespace Rhino
 namespace Rhino.DocObjects.Tables
 {
     // Keeps a copy of each added geometry, in order.
-    public partial class ObjectTable : IEnumerable<object>
+    public partial class ObjectTable
     {
         readonly List<object> items = new List<object>();
 
@@ -38,8 +37,5 @@ namespace Rhino.DocObjects.Tables
         public Guid AddPoint(Point3d point) => Add(point);
         public Guid AddLine(Line line) => Add(line);
         public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new Polyline(points));
-
-        public IEnumerator<object> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 }

@@ -10,7 +10,7 @@ namespace Rhino.Geometry
 
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
 
-        public Point3d Center { get => Plane.Origin; set => Plane.Origin = value; }
+        public Point3d Center { get => Plane.Origin; }
         public Vector3d Normal => Plane.ZAxis;
 
         // t in radians from the plane's XAxis, counter-clockwise about its ZAxis.

@@ -19,10 +19,5 @@ namespace Rhino.Geometry
 
         public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
         public double NormalizedParameterAt(double intervalParameter) => T1 == T0 ? 0 : (intervalParameter - T0) / (T1 - T0);
-
-        public static bool operator ==(Interval a, Interval b) => a.T0 == b.T0 && a.T1 == b.T1;
-        public static bool operator !=(Interval a, Interval b) => !(a == b);
-        public override bool Equals(object obj) => obj is Interval i && this == i;
-        public override int GetHashCode() => T0.GetHashCode() ^ (T1.GetHashCode() * 397);
     }
 }

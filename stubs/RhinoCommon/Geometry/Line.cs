@@ -10,12 +10,12 @@ namespace Rhino.Geometry
 
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
 
-        public double FromX { get => From.X; set => From.X = value; }
-        public double FromY { get => From.Y; set => From.Y = value; }
-        public double FromZ { get => From.Z; set => From.Z = value; }
-        public double ToX { get => To.X; set => To.X = value; }
-        public double ToY { get => To.Y; set => To.Y = value; }
-        public double ToZ { get => To.Z; set => To.Z = value; }
+        public double FromX { get => From.X; }
+        public double FromY { get => From.Y; }
+        public double FromZ { get => From.Z; }
+        public double ToX { get => To.X; }
+        public double ToY { get => To.Y; }
+        public double ToZ { get => To.Z; }
 
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public Vector3d Direction => To - From;

@@ -19,7 +19,6 @@ namespace Rhino.Geometry
         public double this[int i]
         {
             get => i == 0 ? X : i == 1 ? Y : Z;
-            set { if (i == 0) X = value; else if (i == 1) Y = value; else Z = value; }
         }
 
         public double DistanceTo(Point3d p) => Math.Sqrt(DistanceToSquared(p));

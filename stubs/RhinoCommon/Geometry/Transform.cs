@@ -153,16 +153,5 @@ namespace Rhino.Geometry
 
         private static Transform AboutPoint(Transform linear, Point3d c) =>
             Translation(new Vector3d(c.X, c.Y, c.Z)) * linear * Translation(new Vector3d(-c.X, -c.Y, -c.Z));
-
-        public static bool operator ==(Transform a, Transform b)
-        {
-            double[] x = a.ToArray(), y = b.ToArray();
-            for (int i = 0; i < 16; i++) if (x[i] != y[i]) return false;
-            return true;
-        }
-
-        public static bool operator !=(Transform a, Transform b) => !(a == b);
-        public override bool Equals(object obj) => obj is Transform t && this == t;
-        public override int GetHashCode() => M00.GetHashCode() ^ M11.GetHashCode() * 31 ^ M03.GetHashCode() * 131 ^ M13.GetHashCode() * 7 ^ M23.GetHashCode() * 17;
     }
 }

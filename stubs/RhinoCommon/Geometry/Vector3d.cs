@@ -25,7 +25,6 @@ namespace Rhino.Geometry
         public double this[int i]
         {
             get => i == 0 ? X : i == 1 ? Y : Z;
-            set { if (i == 0) X = value; else if (i == 1) Y = value; else Z = value; }
         }
 
         public bool Unitize()
