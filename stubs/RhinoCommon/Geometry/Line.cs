@@ -10,12 +10,12 @@ namespace Rhino.Geometry
 
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
 
-        public double FromX { get => From.X; }
-        public double FromY { get => From.Y; }
-        public double FromZ { get => From.Z; }
-        public double ToX { get => To.X; }
-        public double ToY { get => To.Y; }
-        public double ToZ { get => To.Z; }
+        public double FromX => From.X;
+        public double FromY => From.Y;
+        public double FromZ => From.Z;
+        public double ToX => To.X;
+        public double ToY => To.Y;
+        public double ToZ => To.Z;
 
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public Vector3d Direction => To - From;
