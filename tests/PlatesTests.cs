@@ -43,6 +43,19 @@ public class PlatesTests
         Near(dup["0;1"].outlines[2].plane.Origin, new Point3d(100, 25, 105));
         Near(ps["0;1"].outlines[2].plane.Origin, new Point3d(100, 25, 5));
         Assert.Single(dup.GetNeighbours());
+
+        // The integer indexer sets the plate stored at that index.
+        ps[0] = dup["0;0"];
+        Assert.Same(dup["0;0"], ps["0;0"]);
+
+        // With 103 plates, the pairs of plates 0 and 102 and of plates 1 and 2 both give their joint.
+        var many = new List<Element>();
+        for (int i = 0; i < 103; i++)
+        {
+            Point3d o = i == 0 ? Point3d.Origin : i == 102 ? new Point3d(100, 0, 0) : i == 1 ? new Point3d(0, 1000, 0) : i == 2 ? new Point3d(100, 1000, 0) : new Point3d(0, 0, 1000 * i);
+            many.Add(Scenes.Plate(i, o, new Vector3d(100, 0, 0), new Vector3d(0, 50, 0), new Vector3d(0, 0, 10)));
+        }
+        Assert.Equal(new[] { "0;0;0;102", "0;1;0;2" }, ToPlates(new Elements(many)).GetNeighbours().Select(pj => pj.f0 + ";" + pj.f1).OrderBy(k => k));
     }
 
     [Fact]
@@ -53,6 +66,9 @@ public class PlatesTests
         Assert.Equal(("0;1", "0;0", 5, 1), (j.f0, j.f1, j.e0, j.e1));
         Assert.Equal(new[] { OutlineType.B0, OutlineType.A0 }, j.types);
         Assert.All(j.jointArea[0], p => Assert.Equal(10, p.Z, 6));
+        // A joint between two caps (no B0) keeps its pair order in the copy.
+        PlateJoint caps = new PlateJoint(0, "0;0", "0;1", 1, 0, j.jointArea, new List<Line>(), new[] { OutlineType.A0, OutlineType.A0 }), cc = caps.Duplicate();
+        Assert.Equal((caps.f0, caps.f1, caps.e0, caps.e1), (cc.f0, cc.f1, cc.e0, cc.e1));
 
         // Sides in one plane that do not overlap, and sides 1 apart, give no joint.
         Vector3d u = new Vector3d(100, 0, 0), v = new Vector3d(0, 50, 0), t = new Vector3d(0, 0, 10);

@@ -53,10 +53,14 @@ namespace RhinoJointPlates
 
         public PlateJoint Duplicate()
         {
-            // The constructor reruns the B0 ordering; since this.types already has the chosen side
-            // first, the order is kept unless neither side is B0, in which case the pair is
-            // swapped again.
+            // The constructor reruns the B0 ordering, which swaps the pair again when neither side
+            // is B0, so the pair is restored afterwards.
             PlateJoint newJ = new PlateJoint(this.id, this.f0, this.f1, this.e0, this.e1, this.jointArea, new List<Line>(this.jointLines), this.types);
+            newJ.f0 = this.f0;
+            newJ.f1 = this.f1;
+            newJ.e0 = this.e0;
+            newJ.e1 = this.e1;
+            newJ.types = new OutlineType[] { this.types[0], this.types[1] };
             for (int i = 0; i < this.jointVolume.Count; i++)
             {
                 // Volumes are copied into new polylines so the duplicate can be transformed

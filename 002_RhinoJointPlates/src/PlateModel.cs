@@ -99,9 +99,9 @@ namespace RhinoJointPlates
             int jointCounter = 0;
             foreach (Polyline p in j.jointArea)
             {
-                // Volumes are cleared on every pass, so only the last area's volumes remain; it
-                // also assumes j.id equals the joint's index in plateJoints.
-                this.plateJoints[j.id].jointVolume.Clear();
+                // Volumes are cleared before the first area only, so every area's volumes remain;
+                // it also assumes j.id equals the joint's index in plateJoints.
+                if (jointCounter == 0) this.plateJoints[j.id].jointVolume.Clear();
 
                 // outline of plate0 and plate1
                 Polyline p0 = this.plates[j.f0].outlines[j.e0].plines[0];
@@ -171,8 +171,8 @@ namespace RhinoJointPlates
                     // 80 long, keeping the lap clear of plate corners.
                     jointLine.Extend(-jointLineLength * 0.1, -jointLineLength * 0.1);
 
-                    // get joint region
-                    j.jointLines.Clear();
+                    // get joint region, one line per joint area
+                    if (jointCounter == 0) j.jointLines.Clear();
                     j.jointLines.Add(jointLine);
                     this.plateJoints[j.id].jointVolume.Add(jointLine.ToPolyline());
 

@@ -16,10 +16,10 @@ namespace RhinoJointPlates
     public class Plates : IEnumerable<KeyValuePair<string, Plate>>
     {
         /// <summary>
-        /// Joint ids already recorded, packed as minPlate*1000000 + maxPlate*10000 + minOutline*100
-        /// + maxOutline; reset by both search methods.
+        /// Joint ids already recorded, written as "minPlate;maxPlate;minOutline;maxOutline"; reset
+        /// by both search methods.
         /// </summary>
-        public HashSet<int> CollisionPairs;
+        public HashSet<string> CollisionPairs;
         public PlateJoints plateJoints = new PlateJoints();
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace RhinoJointPlates
         public Plate this[int index]
         {
             get => sortedPlates.Values[index];
-            set => sortedPlates.Values[index] = value;
+            set => sortedPlates[sortedPlates.Keys[index]] = value;
         }
         public Plate this[string key]
         {
@@ -68,7 +68,7 @@ namespace RhinoJointPlates
 
             var dictionaryBounds = new Dictionary<int, BoundingBox>();
 
-            CollisionPairs = new HashSet<int>();
+            CollisionPairs = new HashSet<string>();
 
             int i = 0;
             foreach (KeyValuePair<string, Plate> keyValue in sortedPlates)
@@ -111,7 +111,7 @@ namespace RhinoJointPlates
         {
             var dictionaryBounds = new Dictionary<int, BoundingBox>();
 
-            CollisionPairs = new HashSet<int>();
+            CollisionPairs = new HashSet<string>();
 
             int i = 0;
             foreach (KeyValuePair<string, Plate> keyValue in sortedPlates)
@@ -172,10 +172,8 @@ namespace RhinoJointPlates
                     intMinPlateOutline = j;
                     intMaxPlateOutline = i;
 
-                    // Example: plates 3 and 12, outlines 4 and 5 give 3000000 + 120000 + 400 + 5 =
-                    // 3120405. Fields only stay distinct while outline indexes stay under 100 and
-                    // the max plate under 100.
-                    int testID = intMinPlate * 1000000 + intMaxPlate * 10000 + intMinPlateOutline * 100 + intMaxPlateOutline;
+                    // Example: plates 3 and 12, outlines 4 and 5 give "3;12;4;5".
+                    string testID = result + ";" + intMinPlateOutline + ";" + intMaxPlateOutline;
 
                     if (CollisionPairs.Contains(testID)) continue;
 

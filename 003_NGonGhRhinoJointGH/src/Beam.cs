@@ -47,9 +47,11 @@ namespace NGonGh.RhinoJointGH
         public Beam(int id, Polyline centrePline, double[] radii, Line adjustDirection_, Plane[] planes = null, int samples_ = 20, bool rebuild = false)
         {
             this.id = id;
+            // A count below 2 cannot be sampled, so the default is kept.
+            if (samples_ > 1) samples = samples_;
             // The polyline is turned into a degree-3 interpolated curve. All planes, offsets and
             // lookups below use this curve, while centrePline is kept only for sampling radii.
-            centreCurve = Curve.CreateInterpolatedCurve(centrePline, 3, CurveKnotStyle.ChordPeriodic);
+            centreCurve = Curve.CreateInterpolatedCurve(centrePline, 3, CurveKnotStyle.Chord);
             this.centrePline = centrePline;
             this.radii = new List<double>();
 
@@ -97,9 +99,7 @@ namespace NGonGh.RhinoJointGH
             {
                 this.radii.Clear();
                 Point3d[] p;
-                // Sampling uses the field samples, which is still 5 at this point; the samples_
-                // argument is not stored, so the resampled radii list has 5 entries whatever the
-                // caller passes.
+                // The resampled radii list has one entry per sample.
                 centreCurve.DivideByCount(samples - 1, true, out p);
                 for (int i = 0; i < p.Length; i++)
                 {
@@ -368,7 +368,7 @@ namespace NGonGh.RhinoJointGH
         public double GetInterpolatedRadius(double t)
         {
             // The parameter is first mapped with TXAB and then used to interpolate over the radii
-            // list. The overload that takes a point interpolates with TCP of that point instead.
+            // list. The overload that takes a point maps the point's curve parameter the same way.
             return radii.Interpolate(centreCurve.TXAB(t), Interpolation.HEAVY);
 
         }
@@ -377,7 +377,7 @@ namespace NGonGh.RhinoJointGH
         /// </summary>
         public double GetInterpolatedRadius(Point3d p)
         {
-            return radii.Interpolate(centreCurve.TCP(p), Interpolation.HEAVY);
+            return GetInterpolatedRadius(GetCP(p));
         }
 
 
