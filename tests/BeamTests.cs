@@ -59,8 +59,11 @@ namespace RhinoJoint.Tests
         [Fact]
         public void Beam_FramesRadiiOffsetsCirclesBoxAndLoft()
         {
-            var beam = new Beam(0, new Polyline(new[] { P(0, 0), P(500, 0), P(1000, 0) }), new double[] { 10, 20, 30 }, Line.Unset);
+            var beam = new Beam(0, new Polyline(new[] { P(0, 0), P(500, 0), P(1000, 0) }), new double[] { 10, 20, 30 }, Line.Unset, null, 5);
             Assert.Equal(new[] { 10.0, 15, 20, 25, 30 }, beam.radii.Select(r => Math.Round(r, 9)));
+            // The sample count sets how many radii are resampled; the default is 20.
+            Assert.Equal(new[] { 10.0, 12.5, 15, 17.5, 20, 22.5, 25, 27.5, 30 }, new Beam(0, beam.centrePline, new double[] { 10, 20, 30 }, Line.Unset, null, 9).radii.Select(r => Math.Round(r, 9)));
+            Assert.Equal(20, new Beam(0, beam.centrePline, new double[] { 10, 20, 30 }, Line.Unset).radii.Count);
             Plane mid = beam.GetMidPlane();
             Near(P(500, 0), mid.Origin); Near(Vector3d.XAxis, mid.ZAxis);
             Near(Vector3d.YAxis, mid.XAxis);
@@ -94,7 +97,7 @@ namespace RhinoJoint.Tests
         public void Beam_RadiiAndEndsFollowArcLength_OnUnequalSegments()
         {
             // Vertex radii 10, 20, 30 at x = 0, 100, 1000 are resampled every 250 along the length: 10, 21.67, 24.44, 27.22, 30.
-            var beam = new Beam(0, new Polyline(new[] { P(0, 0), P(100, 0), P(1000, 0) }), new double[] { 10, 20, 30 }, Line.Unset);
+            var beam = new Beam(0, new Polyline(new[] { P(0, 0), P(100, 0), P(1000, 0) }), new double[] { 10, 20, 30 }, Line.Unset, null, 5);
             double t550 = beam.GetCP(P(550, 0));
             Assert.Equal(25, beam.GetInterpolatedRadius(t550), 6);
             Assert.Equal(25, beam.CreateBeamCircles().Single(c => c.Center.DistanceTo(P(550, 0)) < 1e-6).Radius, 6);
@@ -125,8 +128,11 @@ namespace RhinoJoint.Tests
         public void ElementsFromCCX_HalfLapNearParallelAndJointPoints()
         {
             // Half-lap: the male box spans 300 on both sides of the joint and is not trimmed.
-            BoundingBox half = Box(Crossing(halfLap: true).elements["0;0"]);
+            Element halfMale = Crossing(halfLap: true).elements["0;0"];
+            BoundingBox half = Box(halfMale);
             Near(P(0, -40, -40), half.Min); Near(P(600, 40, 40), half.Max);
+            // None of its segments lies on the female face, so none carries the box axis.
+            Assert.All(halfMale.ev, v => Assert.False(v.IsValid));
 
             // Two beams meeting end to end at a slight angle: one box per beam, each 300 long, running back along its own beam.
             var axes = new List<Curve> { new Line(P(0, 0), P(1000, 0)).ToNurbsCurve(), new Line(P(1000, 0), P(2000, 100)).ToNurbsCurve() };
@@ -142,7 +148,8 @@ namespace RhinoJoint.Tests
             var jp = Crossing(jointPts: new List<Point3d> { P(5000, 0), P(300, 0, 5) });
             Assert.Equal(Tuple.Create(0.3, 0.5), jp.idParams.Single());
             Assert.Equal(2, jp.elements.Count());
-            var none = Crossing(jointPts: new List<Point3d> { P(5000, 0) });
+            // A point 50 above the crossing is farther than the tolerance 10 from both axes.
+            var none = Crossing(jointPts: new List<Point3d> { P(5000, 0), P(300, 0, 50) });
             Assert.Empty(none.elements);
             Assert.Empty(none.adjacency);
         }

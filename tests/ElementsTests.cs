@@ -48,6 +48,12 @@ public class ElementsTests
         Near(pl.XAxis, Vector3d.YAxis);
         Near(pl.YAxis, -Vector3d.ZAxis);
         Assert.Equal(Plane.Unset, b.GetPlane(0.5));
+        // The sides the axis runs through (x = 0 and x = 100) are B0, the sides along it A1.
+        Assert.All(beam.outlines.Skip(2), o => Assert.Equal(Math.Abs(o.plane.Origin.X - 50) > 49 ? OutlineType.B0 : OutlineType.A1, o.name));
+
+        // The integer indexer sets the element stored at that index.
+        els[1] = beam;
+        Assert.Same(beam, els["0;1"]);
     }
 
     [Fact]
@@ -104,6 +110,10 @@ public class ElementsTests
         Assert.Equal(new[] { "0;0", "0;1", "0;9", "0;10", "1;0", "1;1" }, all.Select(e => e.Key));
         Assert.Equal(new[] { 0, 10 }, all[3].KeyToIntArray());
         Assert.Equal(new[] { 4, 2 }, all.Partition(0).Select(es => es.Count()));
+        // Each group takes the reference geometry of its key value once.
+        all.r.Add(new Line(Point3d.Origin, new Point3d(1, 0, 0)).ToNurbsCurve());
+        all.r.Add(new Line(Point3d.Origin, new Point3d(0, 1, 0)).ToNurbsCurve());
+        Assert.Equal(new[] { 1, 1 }, all.Partition(0).Select(es => es.r.Count));
         Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, all.Partition(1).Select(es => es.Count()));
     }
 
@@ -135,6 +145,11 @@ public class ElementsTests
         Near(copy.elements["0;1"].outlines[5].plane.Origin, new Point3d(5, 25, 10));
         Near(joint.jointLines[0].From, new Point3d(5, 2.5, 10)); // the caller's joint is not moved
         Near(els["0;1"].outlines[5].plane.Origin, new Point3d(5, 25, 10));
+
+        // A joint between two caps (no B0) keeps its pair order in the copy.
+        var caps = new Joint(0, "0;0", "0;1", 1, 0, area, new List<Line>(), new[] { OutlineType.A0, OutlineType.A0 }, CollisionType.FaceFace);
+        Joint cc = caps.Duplicate();
+        Assert.Equal((caps.f0, caps.f1, caps.e0, caps.e1), (cc.f0, cc.f1, cc.e0, cc.e1));
     }
 
     [Fact]

@@ -93,6 +93,12 @@ public class ModelSearchTests
         Line l = j.jointLines[0];
         Assert.Equal(100, l.Length, 6);
         Near(new Point3d(50, 25, 5), l.PointAt(0.5));
+
+        // Chords on the x axis, 0..10 of a flat square and 9.95..20 of an upright one: the end that each
+        // has inside the other are 0.05 apart, so no line is made.
+        Line line = Line.Unset, corner = Line.Unset;
+        Assert.False(new Model(Scenes.Crossing()).PlanePolyline(Scenes.Rect(new Point3d(0, -5, 0), 10 * X, 10 * Y), Scenes.Rect(new Point3d(9.95, 0, -5), 10.05 * X, 10 * Z),
+            Plane.WorldXY, new Plane(Point3d.Origin, Y), ref line, ref corner));
     }
 
     [Fact]
@@ -166,5 +172,13 @@ public class ModelSearchTests
             Assert.Equal(1, Math.Abs(p.ZAxis.Y), 6);
         }
         Near(js[0].jointLinesPlane[0].Origin, js[1].jointLinesPlane[0].Origin);
+
+        // A square plate set into the notch of a U-shaped one touches it on three sides: three joints for
+        // one pair, which a valence on that pair takes in.
+        var u = new Polyline { new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 50, 0), new Point3d(60, 50, 0), new Point3d(60, 30, 0),
+            new Point3d(40, 30, 0), new Point3d(40, 50, 0), new Point3d(0, 50, 0), new Point3d(0, 0, 0) };
+        var notched = new Elements(new List<Element> { new Element(0, Line.Unset, u, new Polyline(u.Select(p => p + 10 * Z)), Plane.Unset, null, "0;0"),
+            Scenes.Plate(1, new Point3d(40, 30, 0), 20 * X, 20 * Y, 10 * Z) });
+        Assert.Equal(3, new Model(notched).GetNeighbours(tiles, false, null, new List<List<int>> { new List<int> { 0, 1, 0, 1 } }).Count);
     }
 }

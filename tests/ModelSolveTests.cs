@@ -161,12 +161,12 @@ public class ModelSolveTests
     [Fact]
     public void FF_ScrewDowels_DrillsThroughBothPlates_UnderItsParameterRules()
     {
-        Func<Tile, Model> solve = t =>
+        Model solve(params Tile[] t)
         {
             Elements e = Scenes.Corner();
             foreach (var x in e) x.Value.SetMesh();
             return Solve(e, t);
-        };
+        }
         Func<Model, string, Point3d[]> centres = (m, k) => m.elements[k].cuts.SelectMany(c => c.plines).Select(Centre).OrderBy(p => p.Y).ThenBy(p => p.Z).ToArray();
         Action<Point3d[], Point3d[]> same = (a, b) => Assert.True(a.Length == b.Length && a.Zip(b, (p, q) => p.DistanceTo(q)).All(d => d < 1e-6), string.Join(" ", b));
 
@@ -186,6 +186,10 @@ public class ModelSolveTests
         m = solve(Dowels("BB_ScrewDowels", -2, 0, 0, 1, 0, 0, 0, 10));
         Assert.Empty(m.elements["0;0"].cuts);
         same(new[] { 13.75, 13.75, 25, 25, 36.25, 36.25 }.Select((y, i) => new Point3d(5, y, i % 2 == 0 ? 10 : 110)).ToArray(), centres(m, "0;1"));
+
+        // Two ScrewDowels tiles with the same name both drill.
+        m = solve(Dowels("BB_ScrewDowels", 2, 0, 0, 1), Dowels("BB_ScrewDowels", 2, 0, 0, 1));
+        Assert.All(m.elements, x => Assert.Equal(2, x.Value.cuts.Count));
 
         // [8] = 1 allows beam-to-beam joints only.
         m = solve(Dowels("BB_ScrewDowels", 2, 0, 0, 1, 0, 0, 0, 0, 1));

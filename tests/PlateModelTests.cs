@@ -74,6 +74,12 @@ public class PlateModelTests
             Near(new Interval(0, 10), Range(hole, p => p.X));
             Near(tenonY, Range(hole, p => p.Y));
         }
+
+        // With the flat plate a beam, the joint line y 0..50 loses only 1% at each end (less the tile's margin).
+        Elements onBeam = Scenes.Corner();
+        onBeam["0;0"].beamOrPlate = true;
+        Polyline b0 = Solve(onBeam, TenonMortise(), TenonMortise()).plates["0;1"].outlines[0].plines[0];
+        Near(new Interval(0.549, 49.451), Range(b0.Where(p => p.Z < 10 - 1e-6), p => p.Y));
     }
 
     [Fact]
@@ -124,6 +130,16 @@ public class PlateModelTests
             }
         Assert.True(aOver && bOver);
         Assert.True(Inside(a, 99, 2) && Inside(b, 101, 48));
+
+        // The same seam given as two joint areas: a joint line for each area.
+        Elements side = Scenes.SideBySide();
+        Joints split = Search(side, finger);
+        split[0].jointArea = new List<Polyline> { Scenes.Rect(new Point3d(100, 0, 0), new Vector3d(0, 25, 0), new Vector3d(0, 0, 10)),
+            Scenes.Rect(new Point3d(100, 25, 0), new Vector3d(0, 25, 0), new Vector3d(0, 0, 10)) };
+        var two = new PlateModel(side, split);
+        two.precomputedTiles.Add("t", finger);
+        two.SolveJoints();
+        Assert.Equal(2, two.plateJoints[0].jointLines.Count);
     }
 
     [Fact]

@@ -29,7 +29,7 @@ public class TileModelsTests
             (TileModels.DD_QuadBeamCollision(), "DD_QuadBeamCollision", 1, 0, 1, 0, 0.5),
             (TileModels.AB_TenonMortiseDovetailSaw(0.2, 0.4, 0.4, 0.3, 0.05, 0.3, 0.1), "AB_TenonMortiseDovetail", 5, 3, 1, 1, 0.8), // saw cuts overrun
             (TileModels.AB_TenonMortiseInset(0.2, 0.3, 0.2, 0.5), "AB_TenonMortiseInset", 6, 2, 1, 1, 0.6), // cuts extended by 0.1
-            (TileModels.AB_TenonMortiseInsetSaw(0.2, 0.3, 0.2, 0.5), "AB_TenonMortiseInset", 5, 2, 1, 1, 0.6),
+            (TileModels.AB_TenonMortiseInsetSaw(0.2, 0.3, 0.2, 0.5), "AB_TenonMortiseInsetSaw", 5, 2, 1, 1, 0.6),
             (TileModels.BB_Scarf(1), "BB_ScarfRaw", 3, 3, 1, 1, 0.75),      // scaled 1.5 in z
             (TileModels.AB_TenonMortise(1, 0, 1, 0.2, 0.2), "AB_TenonMortise", 4, 5, 1, 1, 0.9), // floor plate 0.4 past the faces
             (TileModels.AA_CrossLap(0.2, 1), "AA_CrossLap", 5, 5, 3, 3, 0.825), // notch grown to 1.5, times tileScale 1.1
@@ -153,7 +153,16 @@ public class TileModelsTests
         Assert.Equal((9, 9, 1, 1), (lap.M.Length, lap.F.Length, lap.MVol.Length, lap.FVol.Length));
         Assert.Equal((8, true), (lap.MVol[0].Faces.Count, lap.MVol[0].IsSolid));
 
-        // RebuildTile knows BB_Surface only.
+        // RebuildTile knows BB_Surface only, and keeps its volumetric parameter.
         Assert.Null(TileModels.RebuildTile(TileModels.BB_Finger()));
+        Tile saved = TileModels.BB_Surface();
+        saved.tileParameters = new double[] { 0, 1, 0.5, 1, 0, 2, 0, 0, 0, 0 };
+        Assert.Equal(Points(TileModels.BB_Surface(0, 1, 0.5, 1, 0, 2)), Points(TileModels.RebuildTile(saved)));
+
+        // AB_TenonMortise plate case 3 with the default scale 0 gives finite points.
+        Assert.All(Points(TileModels.AB_TenonMortise(3)), p => Assert.True(p.IsValid));
+
+        // AA_CrossLap volume mode 1: the fabrication volumes are the capped solids too.
+        Assert.All(TileModels.AA_CrossLap(0.2, 1).FVol, b => Assert.True(b.IsSolid));
     }
 }

@@ -49,6 +49,9 @@ namespace RhinoJoint2
         public Beam(int id, Polyline centrePline, double[] radii, Line adjustDirection_, Plane[] planes = null, int samples_ = 20, bool rebuild = false)
         {
             this.id = id;
+            // ElementsFromCCX passes its rebuild count here, 0 when nothing is rebuilt; a count
+            // below 2 cannot be sampled, so the default is kept.
+            if (samples_ > 1) samples = samples_;
             centreCurve = Curve.CreateInterpolatedCurve(centrePline, 3);
 
             this.centrePline = centrePline;

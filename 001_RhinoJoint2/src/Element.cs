@@ -88,7 +88,8 @@ namespace RhinoJoint2
         {
             if (v.IsValid && v != Line.Unset)
                 beamOrPlate = true;
-            beamOrPlate = false;
+            else
+                beamOrPlate = false;
 
             this.fID = fID;
             this.key = key == "" ? fID.ToString() : key;
@@ -179,14 +180,16 @@ namespace RhinoJoint2
                 if (beamOrPlate)
                 {
                     // Sorting puts the faces crossed by the line first. The first two become B0
-                    // and the rest A1. The +2 skips the two cap outlines.
+                    // and the rest A1. The offset skips the two cap outlines and the side faces
+                    // of earlier polylines.
                     Array.Sort(temp, index);
+                    int first = outlines.Count - (p0[i].Count - 1);
                     for (int j = 0; j < p0[i].Count - 1; j++)
                     {
                         if (j < 2)
-                            outlines[index[j] + 2].name = OutlineType.B0;
+                            outlines[index[j] + first].name = OutlineType.B0;
                         else
-                            outlines[index[j] + 2].name = OutlineType.A1;
+                            outlines[index[j] + first].name = OutlineType.A1;
                     }
                 }
             }

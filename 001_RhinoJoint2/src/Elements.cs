@@ -27,8 +27,9 @@ namespace RhinoJoint2
             }
             set
             {
-                // SortedList does not allow setting a value by index, so this setter throws.
-                eSL.Values[index] = value;
+                // SortedList does not allow setting a value by index, so it is set by the key at
+                // that index.
+                eSL[eSL.Keys[index]] = value;
             }
         }
         public Element this[String key]
@@ -161,10 +162,10 @@ namespace RhinoJoint2
                 }
 
                 es.Add(k.Value);
-                // Reference geometry is picked by the key value at this level, and only when r has
-                // that many items. Keys 0.., 1.. with three items in r give r[0] and r[1]; a
-                // member with no matching item gets none.
-                if(r.Count > idx[level] && addRefGeometry)
+                // Reference geometry is picked by the key value at this level, once per group and
+                // only when r has that many items. Keys 0.., 1.. with three items in r give r[0]
+                // and r[1]; a group with no matching item gets none.
+                if(r.Count > idx[level] && addRefGeometry && ii != idx[level])
                     es.r.Add(r[idx[level]]);
 
                 ii = idx[level];

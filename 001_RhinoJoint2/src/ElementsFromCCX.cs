@@ -180,16 +180,17 @@ namespace RhinoJoint2
             double minDist = -1;
             double p0 = -1, p1 = -1;
 
-            // With joint points given, the first point whose projections onto both axes lie closer
-            // than the tolerance decides the joint; without a match the pair is dropped.
+            // With joint points given, the first point within the tolerance of both axes whose
+            // projections onto them lie closer than the tolerance decides the joint; without a
+            // match the pair is dropped.
             if (JointsPts.Count != 0)
             {
                 for (int i = 0; i < JointsPts.Count; i++)
                 {
-                    crv0.ClosestPoint(JointsPts[i], out double p0FromJoint, closestDistanceTol);
+                    if (!crv0.ClosestPoint(JointsPts[i], out double p0FromJoint, closestDistanceTol)) continue;
                     Point3d pt0FromJoint = crv0.PointAt(p0FromJoint);
 
-                    crv1.ClosestPoint(JointsPts[i], out double p1FromJoint, closestDistanceTol);
+                    if (!crv1.ClosestPoint(JointsPts[i], out double p1FromJoint, closestDistanceTol)) continue;
                     Point3d pt1FromJoint = crv1.PointAt(p1FromJoint);
 
                     double dist = pt0FromJoint.DistanceTo(pt1FromJoint);
@@ -460,7 +461,7 @@ namespace RhinoJoint2
                 for (int i = 0; i < m0.SegmentCount; i++)
                 {
                     Line aL = m0.SegmentAt(i);
-                    double d = referencePlane.DistanceTo(aL.PointAt(0.5));
+                    double d = Math.Abs(referencePlane.DistanceTo(aL.PointAt(0.5)));
                     if (d < 0.01)
                     {
                         allEv.Add(box0Axis.Direction);

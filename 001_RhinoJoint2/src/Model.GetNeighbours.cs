@@ -77,8 +77,8 @@ namespace RhinoJoint2
             // must already exist.
             if (valences != null && valences.Count > 0)
             {
-                // The key is "min;max" of the two fIDs, so either order finds the same joint. Add
-                // throws if two joints share a pair.
+                // The key is "min;max" of the two fIDs, so either order finds the same joint. If
+                // two joints share a pair, the first one is kept.
                 Dictionary<string, int> linesMap = new Dictionary<string, int>();
                 for (int i = 0; i < neighbs.Count; i++)
                 {
@@ -86,7 +86,7 @@ namespace RhinoJoint2
                     int f1 = elements[joints[i].f1].fID;
 
                     string pairName = f0 < f1 ? String.Join(";", f0, f1) : String.Join(";", f1, f0);
-                    linesMap.Add(pairName, i);
+                    if (!linesMap.ContainsKey(pairName)) linesMap.Add(pairName, i);
                 }
 
                 for (int i = 0; i < valences.Count; i++)
@@ -567,12 +567,12 @@ namespace RhinoJoint2
                  ee.ClosestParameter(l2.To),
                  ee.ClosestParameter(l3.To),
             };
-            // l5_ runs from the largest From parameter to the first To parameter; l5_b spans all
-            // eight projections.
+            tTo.Sort();
+            // l5_ runs from the largest From parameter to the smallest To parameter; l5_b spans
+            // all eight projections.
             Line l5_ = new Line(ee.PointAt(tFrom[tFrom.Count - 1]), ee.PointAt(tTo[0]));
             Line l5_b = new Line(ee.PointAt(ts[0]), ee.PointAt(ts[ts.Count - 1]));
 
-            tTo.Sort();
             List<Line> l4_ = new List<Line> { l5_, l5_b };
             //=====
             ///Not planar
@@ -711,7 +711,7 @@ namespace RhinoJoint2
                 return true;
             }
 
-            else if (pt0 == Point3d.Unset) return false;
+            else if (pt1 == Point3d.Unset) return false;
 
             // Endpoints closer than 0.01 (squared 0.0001) give no usable line.
             if (pt0.DistanceToSquared(pt1) < 0.0001)

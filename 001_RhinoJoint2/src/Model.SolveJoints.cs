@@ -62,8 +62,8 @@ namespace RhinoJoint2
                 for (int i = 0; i < j.tiles.Count; i++)
                 {
                     ss[i] = j.tiles[i].name;
-                    // Add throws if one joint receives two tiles with the same name.
-                    ssT.Add(j.tiles[i].name, j.tiles[i]);
+                    // Tiles with the same name (such as repeated ScrewDowels) share one entry.
+                    ssT[j.tiles[i].name] = j.tiles[i];
                 }
 
                 HashSet<string> tilesF = new HashSet<string>();
@@ -605,7 +605,7 @@ namespace RhinoJoint2
             {
                 if (tile.name.Substring(0, 1) == "X")
                 {
-                    if (tile.idOfGlobalJointList == -1 && tile.idOfGlobalJointList > this.elements.Count())
+                    if (tile.idOfGlobalJointList == -1 || tile.idOfGlobalJointList > this.elements.Count())
                         continue;
 
                     foreach (KeyValuePair<string, Element> j in elements)

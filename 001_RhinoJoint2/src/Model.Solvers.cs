@@ -234,8 +234,8 @@ namespace RhinoJoint2
                         planeAxis = false;
                     }
               
-                // The volume is cleared on every area, so only the last one's volume stays.
-                joints[j.id].jointVolume.Clear();
+                // The volume is cleared before the first area, so every area's volume stays.
+                if (index == 0) joints[j.id].jointVolume.Clear();
 
                 if (ov.Direction.IsParallelTo(ovv.Direction, 0.001) == 0)
                 {

@@ -165,8 +165,13 @@ namespace RhinoJoint2
             foreach (var t in tiles)
                 joint.tiles.Add(t.Duplicate());
 
-            // The constructor used above sets thicknesses to zero, so they are restored
-            // afterwards.
+            // The constructor used above sets thicknesses to zero, and swaps the pair again when
+            // neither type is B0, so both are restored afterwards.
+            joint.f0 = f0;
+            joint.f1 = f1;
+            joint.e0 = e0;
+            joint.e1 = e1;
+            joint.types = new OutlineType[] { types[0], types[1] };
             joint.t0 = t0;
             joint.t1 = t1;
 

@@ -309,10 +309,10 @@ namespace RhinoJoint2
                     xform = 1.0 / (1 + 2 * (int)joinDistance);
                 }
 
-                // Both ends of the line are shortened, each by length times xform times noxform.
-                // For example, a length of 90 with xform 1/3 and noxform 1 gives 30. Otherwise
-                // both ends are trimmed by 1 percent.
-                if (plates[j.f0].beamOrPlate == false && plates[j.f0].beamOrPlate == false)
+                // Between two plates both ends of the line are shortened, each by length times
+                // xform times noxform. For example, a length of 90 with xform 1/3 and noxform 1
+                // gives 30. With a beam on either side both ends are trimmed by 1 percent.
+                if (plates[j.f0].beamOrPlate == false && plates[j.f1].beamOrPlate == false)
                 {
                     jointAreaPlanar = CurveUtil.ExtendLine(jointAreaPlanar,
                          - jointAreaPlanar.Length * xform * noxform, // constrain by defaaults
@@ -440,8 +440,8 @@ namespace RhinoJoint2
             int count = 0;
             foreach (Polyline jj in j.jointArea)
             {
-                // empty list with the current jiont id
-                plateJoints[j.id].jointVolume.Clear();
+                // empty list with the current jiont id, before the first joint area only
+                if (count == 0) plateJoints[j.id].jointVolume.Clear();
 
                 Polyline outLine0 = plates[j.f0].outlines[j.e0].plines[0];
                 Polyline outLine1 = plates[j.f1].outlines[j.e1].plines[0];
@@ -519,8 +519,8 @@ namespace RhinoJoint2
                 // Both ends of the overlap line are pulled in by 10 percent of its length, so 100
                 // becomes 80.
                 joinLine.Extend(-joinLineLength * 0.1, -joinLineLength * 0.1);
-                // join area lines
-                j.jointLines.Clear();
+                // join area lines, one per joint area
+                if (count == 0) j.jointLines.Clear();
                 j.jointLines.Add(joinLine);
                 plateJoints[j.id].jointVolume.Add(joinLine.ToPolyline());
 

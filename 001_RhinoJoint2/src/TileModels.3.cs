@@ -279,9 +279,7 @@ namespace RhinoJoint2
             MUnion.MergeCoplanarFaces(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
             FUnion.MergeCoplanarFaces(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 
-            // Gets the same tile name as the milled version, so the two variants cannot be told
-            // apart by name.
-            Tile tile2 = new Tile("AB_TenonMortiseInset", FCuts, MCuts, -1, null);
+            Tile tile2 = new Tile("AB_TenonMortiseInsetSaw", FCuts, MCuts, -1, null);
             tile2.MVol = new Brep[] { FUnion };
             tile2.FVol = new Brep[] { MUnion };
 

@@ -724,9 +724,12 @@ namespace RhinoJoint2
                 Point3d[] AB_Tenon = AB.InterpolateLine(AB_joints - 1, true);
                 Point3d[] AB_CD_Tenon = DC.InterpolateLine(AB_joints - 1, true);
 
-                // The sideways shift is TenonScale0 divided by TenonScale1, so the same
-                // TenonScale0 moves the points further when TenonScale1 is smaller.
-                Vector3d AB_dif = -Vector3d.YAxis * TenonScale0 * 1 / TenonScale1;
+                // A scale of zero or less (the default 0) leaves the points unscaled instead of
+                // dividing by zero.
+                double AB_scale = TenonScale1 > 0 ? TenonScale1 : 1;
+                // The sideways shift is TenonScale0 divided by the scale, so the same
+                // TenonScale0 moves the points further when the scale is smaller.
+                Vector3d AB_dif = -Vector3d.YAxis * TenonScale0 * 1 / AB_scale;
 
                 // The first and last points are skipped so the line ends stay fixed. Only the
                 // interior points are shifted and scaled.
@@ -736,9 +739,9 @@ namespace RhinoJoint2
                     AB_CD_Tenon[j] += AB_dif;
                 }
 
-                // Scales the interior points about each line's midpoint by TenonScale1.
-                Transform AB_tx_75_tenon = Transform.Scale(AB.Mid(), TenonScale1);
-                Transform AB_tx_75_m = Transform.Scale(DC.Mid(), TenonScale1);
+                // Scales the interior points about each line's midpoint by the scale.
+                Transform AB_tx_75_tenon = Transform.Scale(AB.Mid(), AB_scale);
+                Transform AB_tx_75_m = Transform.Scale(DC.Mid(), AB_scale);
 
                 for (int j = 1; j < AB_Tenon.Length - 1; j++)
                 {

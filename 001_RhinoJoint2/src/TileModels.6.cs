@@ -282,9 +282,9 @@ namespace RhinoJoint2 {
                         // from the capped solids.
                         tile.MVol[i] = tile.MVol[i].CapPlanarHoles(0.01);
                     }
-                    tile.FVol = new[] { BrepUtil.XForm(outSideBrep,xformFabFull),
-                                        BrepUtil.XForm(roofPlane,xformFabFull),
-                                        BrepUtil.XForm(midSection,xformFabFull)
+                    tile.FVol = new[] { BrepUtil.XForm(tile.MVol[0],xformFabFull),
+                                        BrepUtil.XForm(tile.MVol[1],xformFabFull),
+                                        BrepUtil.XForm(tile.MVol[2],xformFabFull)
                     };
 
                 }

@@ -126,10 +126,8 @@ namespace RhinoJoint2
             switch (tile.name)
             {
                 case "BB_Surface":
-                    // The second argument is always passed as 0, so a rebuilt BB_Surface always
-                    // takes the flat (non-volumetric) branch whatever p[1] held. p must hold at
-                    // least six entries.
-                    return BB_Surface(p[0], 0, p[2], p[3], p[4], p[5]);
+                    // p must hold at least six entries.
+                    return BB_Surface(p[0], p[1], p[2], p[3], p[4], p[5]);
 
                 default: return null;
             }
