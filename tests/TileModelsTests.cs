@@ -15,12 +15,12 @@ public class TileModelsTests
     static Point3d OnVol(Point3d p) => new Point3d(10 + 20 * p.X, 5 + 10 * p.Y, 2 + 4 * p.Z);
     static IEnumerable<Point3d> Points(Tile t) => t.M.Concat(t.F).SelectMany(c => c.plines).SelectMany(p => p);
     static Polyline Quad(params double[] c) => new Polyline(Enumerable.Range(0, 5).Select(i => new Point3d(c[i % 4 * 3], c[i % 4 * 3 + 1], c[i % 4 * 3 + 2])));
+    // A BB_Surface tile whose saved parameters are those of BB_Surface(0, 1, 0.5, 1, 0, 2).
+    static Tile Saved() => new Tile("BB_Surface", new Cut[0], new Cut[0], -1, new double[] { 0, 1, 0.5, 1, 0, 2, 0, 0, 0, 0 });
 
     [Fact]
     public void EveryFactoryMakesItsCutsAndVolumesAndTheyMapIntoTheJointVolume()
     {
-        Tile saved = TileModels.BB_Surface();
-        saved.tileParameters = new double[] { 0, 1, 0.5, 1, 0, 2, 0, 0, 0, 0 };
         // margin: how far the factory's cuts and volumes reach from the box centre, read from its code.
         var cases = new (Tile tile, string name, int m, int f, int mVol, int fVol, double margin)[]
         {
@@ -34,7 +34,7 @@ public class TileModelsTests
             (TileModels.AB_TenonMortise(1, 0, 1, 0.2, 0.2), "AB_TenonMortise", 4, 5, 1, 1, 0.9), // floor plate 0.4 past the faces
             (TileModels.AA_CrossLap(0.2, 1), "AA_CrossLap", 5, 5, 3, 3, 0.825), // notch grown to 1.5, times tileScale 1.1
             (TileModels.BB_Finger(1, 6, true, false, 0, 0), "BB_Finger_In", 2, 2, 1, 1, 1), // regions reach x = ±1
-            (TileModels.RebuildTile(saved), "BB_Surface", 1, 1, 1, 1, 2),   // tileScale p[5] = 2
+            (TileModels.RebuildTile(Saved()), "BB_Surface", 1, 1, 1, 1, 2),   // tileScale p[5] = 2
         };
         foreach (var c in cases)
         {
@@ -155,9 +155,7 @@ public class TileModelsTests
 
         // RebuildTile knows BB_Surface only, and keeps its volumetric parameter.
         Assert.Null(TileModels.RebuildTile(TileModels.BB_Finger()));
-        Tile saved = TileModels.BB_Surface();
-        saved.tileParameters = new double[] { 0, 1, 0.5, 1, 0, 2, 0, 0, 0, 0 };
-        Assert.Equal(Points(TileModels.BB_Surface(0, 1, 0.5, 1, 0, 2)), Points(TileModels.RebuildTile(saved)));
+        Assert.Equal(Points(TileModels.BB_Surface(0, 1, 0.5, 1, 0, 2)), Points(TileModels.RebuildTile(Saved())));
 
         // AB_TenonMortise plate case 3 with the default scale 0 gives finite points.
         Assert.All(Points(TileModels.AB_TenonMortise(3)), p => Assert.True(p.IsValid));
